@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+using Newtonsoft.Json.Linq;
+using Microsoft.Office.Interop.Excel;
+using Office = Microsoft.Office.Core;
+
+
+namespace JalroZo
+{
+    public partial class rbnMain : Microsoft.Office.Tools.Ribbon.RibbonBase
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        public rbnMain()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+            InitializeComponent();
+        }
+
+        /// <summary> 
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+       //Resend invoice
+        public void eventResend_Click()
+        {
+            // Stop before touching the sheet when not authenticated, so protection is left as it
+            // was.
+            if (!isAuthenticated())
+            {
+                return;
+            }
+            // Sheets is 1-based, so this is the second worksheet.
+            activeWorksheet = activeWorkbook.Sheets[2];
+            SheetUnProtect(activeWorksheet);
+
+            try
+            {
+                // Process only if Worksheet Invoices Sent
+                if (!WorksheetInvoicesSent)
+                    return;
+
+                List<int> RowList = new List<int>();
+                Microsoft.Office.Interop.Excel.Range selection = Globals.ThisAddIn.Application.Selection as Microsoft.Office.Interop.Excel.Range;
+                // EntireRow widens the selection so any selected cell counts its whole row. A row
+                // covered by two overlapping areas is added twice and handled twice.
+                foreach (Microsoft.Office.Interop.Excel.Range area in selection.EntireRow.Areas)
+                {
+                    foreach (Microsoft.Office.Interop.Excel.Range row in area.Rows)
+                    {                        
+                        RowList.Add(row.Row);
+                    }                    
+                }
+
+                Globals.ThisAddIn.Application.StatusBar = "Re-sending Selected Invoices...Please wait...";
+                int InvoiceCount = 0;
+                Globals.ThisAddIn.Application.ScreenUpdating = false;
+
+                foreach (int selectedRow in RowList)
+                {
+                    // Column 6 holds the status text compared against "UNPAID"; columns 7, 2 and 3
+                    // hold mobile, name and email.
+                    Range eachRowRefNo = activeWorksheet.Cells[selectedRow, 6] as Range;
+
+                    if (eachRowRefNo.Value2 != null && eachRowRefNo.Value2 != "")
+                    {
+                        //Process only if reference number exists
+                        Range eachRowMobileNo = activeWorksheet.Cells[selectedRow, 7] as Range;
+                        Range eachRowCustName = activeWorksheet.Cells[selectedRow, 2] as Range;
+                        Range eachRowCustEmail = activeWorksheet.Cells[selectedRow, 3] as Range;
+
+                        string MobileEmail = Convert.ToString(eachRowCustEmail.Value2) ?? "";
+                        string CustName = Convert.ToString(eachRowCustName.Value2) ?? "";
+                        string MobileNo = Convert.ToString(eachRowMobileNo.Value2) ?? "";
+
+                        if (eachRowRefNo.Value2 == "UNPAID" && MobileNo != "")
+                        {
+                            // A missing gwurl or enc_key setting throws here; the catch then stops
+                            // the remaining rows.
+                            clsGateway gw = new clsGateway(System.Configuration.ConfigurationManager.AppSettings["gwurl"].ToString());
+                            gw.Enc_Key = System.Configuration.ConfigurationManager.AppSettings["enc_key"].ToString();
+
+                            // Lets Excel pump messages between gateway calls while screen updating
+                            // is off.
+                            System.Windows.Forms.Application.DoEvents();
+                            clsInvoiceResendResponse.RootObject invoiceResult = gw.resendInvoice(MobileNo, CustName, MobileEmail);
+
+                            string InvSendStatus = invoiceResult.result.status;
+
+                            // ToOle gives the colour value Excel's Interior.Color takes. Any
+                            // status other than "SUCCESS" turns red.
+                            if (InvSendStatus != "SUCCESS")
+                                eachRowRefNo.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(255, 0, 0));
+                            else
+                                eachRowRefNo.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(253, 199, 91));
+                            // Counts every attempted resend, whether or not the gateway reported
+                            // success.
+                            InvoiceCount = InvoiceCount + 1;
+                        }
+                    }
+                }
+
+
+                Globals.ThisAddIn.Application.ScreenUpdating = true;
+                MessageBox.Show(InvoiceCount.ToString() + " Invoice(s) re-sent. Check status for each invoice.");
+            }
+            catch (Exception ex)
+            {
+                // Turn screen updating back on, or Excel stays frozen after an error.
+                Globals.ThisAddIn.Application.ScreenUpdating = true;
+                MessageBox.Show(ex.Message);
+            }
+            // Re-protect only under the same condition that allowed processing.
+            if (WorksheetInvoicesSent) 
+                SheetProtect(activeWorksheet);
+            Globals.ThisAddIn.Application.StatusBar = "Ready";
+            
+        }
+        
+    }
+
+    partial class ThisRibbonCollection
+    {
+        internal rbnMain rbnMain
+        {
+            get { return this.GetRibbon<rbnMain>(); }
+        }
+    }
+}
