@@ -71,7 +71,7 @@ namespace JalroZo
             // 
             // btnNewInv
             // 
-            this.btnNewInv.Image = global::JalroZo.Resources.exinv;
+            this.btnNewInv.Image = global::JalroZo.Properties.Resources.exinv;
             this.btnNewInv.Label = "New Invoice";
             this.btnNewInv.Name = "btnNewInv";
             this.btnNewInv.ShowImage = true;
@@ -80,7 +80,7 @@ namespace JalroZo
             // btnSend
             // 
             this.btnSend.Enabled = false;
-            this.btnSend.Image = global::JalroZo.Resources.address;
+            this.btnSend.Image = global::JalroZo.Properties.Resources.address;
             this.btnSend.Label = "Send Invoice";
             this.btnSend.Name = "btnSend";
             this.btnSend.ShowImage = true;
@@ -89,7 +89,7 @@ namespace JalroZo
             // btnSync
             // 
             this.btnSync.Enabled = false;
-            this.btnSync.Image = global::JalroZo.Resources.sync;
+            this.btnSync.Image = global::JalroZo.Properties.Resources.sync;
             this.btnSync.Label = "Synchronize";
             this.btnSync.Name = "btnSync";
             this.btnSync.ShowImage = true;
@@ -98,7 +98,7 @@ namespace JalroZo
             // btnResend
             // 
             this.btnResend.Enabled = false;
-            this.btnResend.Image = global::JalroZo.Resources.resend;
+            this.btnResend.Image = global::JalroZo.Properties.Resources.resend;
             this.btnResend.Label = "Resend Invoice";
             this.btnResend.Name = "btnResend";
             this.btnResend.ShowImage = true;
@@ -117,7 +117,7 @@ namespace JalroZo
             // 
             // btnHelp
             // 
-            this.btnHelp.Image = global::JalroZo.Resources.help;
+            this.btnHelp.Image = global::JalroZo.Properties.Resources.help;
             this.btnHelp.Label = "ReadMe";
             this.btnHelp.Name = "btnHelp";
             this.btnHelp.ShowImage = true;
@@ -132,7 +132,7 @@ namespace JalroZo
             // btnRegister
             // 
             this.btnRegister.Enabled = false;
-            this.btnRegister.Image = global::JalroZo.Resources.register;
+            this.btnRegister.Image = global::JalroZo.Properties.Resources.register;
             this.btnRegister.Label = "Register";
             this.btnRegister.Name = "btnRegister";
             this.btnRegister.ShowImage = true;
@@ -157,6 +157,7 @@ namespace JalroZo
 
         #endregion
 
+        internal Microsoft.Office.Tools.Ribbon.RibbonTab tab1;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup manageinvoice;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton btnNewInv;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSend;
