@@ -38,6 +38,10 @@ namespace ExcelStandIn
         /// <summary>Starts Excel with its empty first workbook, loads the add-in and shows its ribbon.</summary>
         public void Start()
         {
+            // The add-in reads each gateway reply to its end without closing it. The .NET Framework
+            // under Excel frees the connection then; Mono holds it until the reply is closed, so
+            // past two replies every request would wait. Lift Mono's limit of two per server.
+            System.Net.ServicePointManager.DefaultConnectionLimit = int.MaxValue;
             Application = new Excel.Application();
             Application.StatusBarChanged += text => output.WriteLine("[status bar] " + text);
             Type addInType = Assembly.Load("JalroZo").GetTypes().First(t => typeof(AddInBase).IsAssignableFrom(t));
@@ -119,7 +123,7 @@ namespace ExcelStandIn
         private static void DropConfigCache()
         {
             object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
+            if (system != null) system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
         }
 
         private void Print(Excel.Worksheet sheet)
@@ -171,6 +175,8 @@ namespace ExcelStandIn
             string line;
             while ((line = Console.ReadLine()) != null && host.Execute(line))
             {
+                // Lets the windows that a command closed go away while the next line is awaited.
+                System.Windows.Forms.Application.DoEvents();
             }
             host.Stop();
         }
