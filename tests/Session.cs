@@ -77,7 +77,7 @@ namespace JalroZo.Tests
         private static void DropConfigCache()
         {
             object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
+            if (system != null) system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
         }
 
         /// <summary>The last one-time code the gateway sent to that email.</summary>
@@ -147,6 +147,7 @@ namespace JalroZo.Tests
         private readonly Queue<Action<Form>> dialogs;
         private readonly Timer timer = new Timer { Interval = 50 };
         public readonly List<string> Messages = new List<string>();
+        public readonly List<string> Dialogs = new List<string>();
         public string MessageButton;
 
         public Ui(params Action<Form>[] dialogs)
@@ -166,10 +167,12 @@ namespace JalroZo.Tests
                     Button button = Buttons(form).FirstOrDefault(b => b.Text.Replace("&", "") == MessageButton);
                     if (button != null) button.PerformClick(); else form.Close();
                 }
-                else if (dialogs.Count > 0)
-                    dialogs.Dequeue()(form);
                 else
-                    form.Close();
+                {
+                    Dialogs.Add(form.GetType().Name);
+                    if (dialogs.Count > 0) dialogs.Dequeue()(form);
+                    else form.Close();
+                }
             }
         }
 
