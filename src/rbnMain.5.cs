@@ -131,7 +131,8 @@ namespace JalroZo
 
             // Columns to the right of G shift left one place.
             r.EntireColumn.Delete(Missing.Value);
-            Marshal.ReleaseComObject(r);
+            if (Marshal.IsComObject(r))
+                Marshal.ReleaseComObject(r);
         }
 
         public bool isAuthenticated()
