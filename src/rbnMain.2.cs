@@ -411,7 +411,7 @@ namespace JalroZo
                                     createNewInvoiceStatusRow(rowIndex, message + " - " + invoice.errorMsg, "", "", "", "");
                                     _error = true;
                                 }
-                                oProgress.showProgress(((float)rowIndex / (float)validRowCount) * 100);
+                                oProgress.showProgress(((float)(i + 1) / (float)validRowCount) * 100);
                                 System.Windows.Forms.Application.DoEvents();
                             }
                             Globals.ThisAddIn.Application.ScreenUpdating = true;
