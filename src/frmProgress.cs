@@ -17,6 +17,16 @@ namespace JalroZo
             Controls.Add(progressBar);
         }
 
+        /// <summary>
+        /// The owner is Excel's main window. Mono's Form.Show needs a WinForms control as owner, so
+        /// any other window shows the form without one.
+        /// </summary>
+        public new void Show(IWin32Window owner)
+        {
+            if (Control.FromHandle(owner.Handle) != null) base.Show(owner);
+            else base.Show();
+        }
+
         public void showProgress(float percent)
         {
             progressBar.Value = (int)percent;

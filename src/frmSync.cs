@@ -47,6 +47,16 @@ namespace JalroZo
             Close();
         }
 
+        /// <summary>
+        /// The owner is Excel's main window. Mono's Form.Show needs a WinForms control as owner, so
+        /// any other window shows the form without one.
+        /// </summary>
+        public new void Show(IWin32Window owner)
+        {
+            if (Control.FromHandle(owner.Handle) != null) base.Show(owner);
+            else base.Show();
+        }
+
         public void hideSync()
         {
             pnlSync.Visible = false;
