@@ -134,7 +134,8 @@ namespace JalroZo.Tests
         public static string Fill(Excel.Worksheet sheet, int row, int column)
         {
             Excel.Range cell = sheet.Cells[row, column];
-            return cell.Interior.HasFill ? System.Drawing.ColorTranslator.FromOle((int)cell.Interior.Color).Name : "none";
+            System.Drawing.Color color = System.Drawing.ColorTranslator.FromOle((int)cell.Interior.Color);
+            return cell.Interior.HasFill ? color.R.ToString("x2") + color.G.ToString("x2") + color.B.ToString("x2") : "none";
         }
     }
 
