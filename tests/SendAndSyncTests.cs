@@ -9,25 +9,6 @@ namespace JalroZo.Tests
 {
     public class SendAndSyncTests
     {
-        private static readonly string Tomorrow = DateTime.Today.AddDays(1).ToString("dd-MM-yyyy");
-
-        private static Ui Click(string button, params Action<System.Windows.Forms.Form>[] answers)
-        {
-            Ui ui = new Ui(answers);
-            using (ui)
-                Do("click " + button);
-            return ui;
-        }
-
-        private static Ui SendThreeInvoices()
-        {
-            NewRegisteredWorkbook();
-            TypeRows(new[] { "Ravi Kumar", "ravi@cust.com", "", "Website design", "1500" },
-                     new[] { "Meena", "", "9876543210", "Logo work", "250.5", Tomorrow },
-                     new[] { "Arun", "arun@cust.in", "9123456780", "Hosting, one year", "99" });
-            return Click("Send Invoice");
-        }
-
         [Fact]
         public void Send_moves_each_sent_row_to_the_status_sheet_as_unpaid()
         {

@@ -117,6 +117,25 @@ namespace JalroZo.Tests
                 Do("click btnNewInv");
         }
 
+        public static readonly string Tomorrow = DateTime.Today.AddDays(1).ToString("dd-MM-yyyy");
+
+        public static Ui Click(string button, params Action<System.Windows.Forms.Form>[] answers)
+        {
+            Ui ui = new Ui(answers);
+            using (ui)
+                Do("click " + button);
+            return ui;
+        }
+
+        public static Ui SendThreeInvoices()
+        {
+            NewRegisteredWorkbook();
+            TypeRows(new[] { "Ravi Kumar", "ravi@cust.com", "", "Website design", "1500" },
+                     new[] { "Meena", "", "9876543210", "Logo work", "250.5", Tomorrow },
+                     new[] { "Arun", "arun@cust.in", "9123456780", "Hosting, one year", "99" });
+            return Click("Send Invoice");
+        }
+
         /// <summary>Types rows into the entry sheet from row 5, one cell per value.</summary>
         public static void TypeRows(params string[][] rows)
         {
