@@ -120,7 +120,7 @@ namespace ExcelStandIn
         /// Framework under Excel re-reads them. Dropping Mono's cache before each click lets the
         /// add-in see at once a setting it saved, as under Excel.
         /// </summary>
-        private static void DropConfigCache()
+        public static void DropConfigCache()
         {
             object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (system != null) system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);

@@ -62,7 +62,7 @@ namespace JalroZo.Tests
         {
             get
             {
-                DropConfigCache();
+                ExcelHost.DropConfigCache();
                 return ConfigurationManager.AppSettings["enc_key"];
             }
             set
@@ -70,14 +70,8 @@ namespace JalroZo.Tests
                 Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 config.AppSettings.Settings["enc_key"].Value = value;
                 config.Save(ConfigurationSaveMode.Modified);
-                DropConfigCache();
+                ExcelHost.DropConfigCache();
             }
-        }
-
-        private static void DropConfigCache()
-        {
-            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            if (system != null) system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
         }
 
         /// <summary>The last one-time code the gateway sent to that email.</summary>
