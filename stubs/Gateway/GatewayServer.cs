@@ -18,7 +18,7 @@ namespace Gateway
 {
     public class Merchant
     {
-        public string Email, Name, Mobile;
+        public string Email, Mobile;
         public List<string> Keys = new List<string>();
     }
 
@@ -31,7 +31,7 @@ namespace Gateway
         public DateTime CreatedOn, ExpiresOn;
         public DateTime? PaidOn;
         public int ResendCount;
-        public string CustomerName, CustomerEmail, CustomerPhone;
+        public string CustomerName, CustomerEmail;
     }
 
     public class PendingOtp
@@ -60,7 +60,7 @@ namespace Gateway
         }
     }
 
-    public class GatewayServer : IDisposable
+    public class GatewayServer
     {
         const string DateFormat = "yyyy-MM-dd HH:mm:ss";
         static readonly string[] ExpiryFormats = { "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd" };
@@ -88,11 +88,6 @@ namespace Gateway
             listener.Start();
             loop = new Thread(Listen) { IsBackground = true, Name = "Gateway listener" };
             loop.Start();
-        }
-
-        public void Dispose()
-        {
-            try { if (listener.IsListening) listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
         }
 
         void Listen()
@@ -267,7 +262,7 @@ namespace Gateway
                 {
                     if (m != null) return KeyError("409", "Merchant already registered", pending.AttemptsRemaining);
                     if (name == "" || mobile == "") return KeyError("400", "Name and mobile number are required", pending.AttemptsRemaining);
-                    m = new Merchant { Email = email, Name = name, Mobile = mobile };
+                    m = new Merchant { Email = email, Mobile = mobile };
                     Store.Merchants.Add(m);
                 }
                 else return KeyError("400", "isLogin must be 1 or 0", pending.AttemptsRemaining);
@@ -355,8 +350,7 @@ namespace Gateway
                 CreatedOn = now,
                 ExpiresOn = expires,
                 CustomerName = Str(user["name"]),
-                CustomerEmail = Str(user["email"]),
-                CustomerPhone = Str(user["phone_number"])
+                CustomerEmail = Str(user["email"])
             };
             Store.Invoices.Add(inv);
             return Entry(seq, 201, null, inv);

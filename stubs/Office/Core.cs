@@ -13,7 +13,7 @@ namespace Microsoft.Office.Core
 
     public delegate void _CommandBarButtonEvents_ClickEventHandler(CommandBarButton Ctrl, ref bool CancelDefault);
 
-    public class CommandBars : IEnumerable
+    public class CommandBars
     {
         private readonly List<CommandBar> bars = new List<CommandBar>();
 
@@ -21,8 +21,6 @@ namespace Microsoft.Office.Core
         {
             foreach (string n in names) bars.Add(new CommandBar(n));
         }
-
-        public int Count { get { return bars.Count; } }
 
         public CommandBar this[object Index]
         {
@@ -36,8 +34,6 @@ namespace Microsoft.Office.Core
                 return bar;
             }
         }
-
-        public IEnumerator GetEnumerator() { return bars.GetEnumerator(); }
     }
 
     public class CommandBar
@@ -49,7 +45,6 @@ namespace Microsoft.Office.Core
         }
 
         public string Name { get; set; }
-        public bool Visible { get; set; }
         public CommandBarControls Controls { get; private set; }
     }
 
@@ -60,7 +55,6 @@ namespace Microsoft.Office.Core
         internal CommandBarControls(CommandBar parent) { Parent = parent; }
 
         public CommandBar Parent { get; private set; }
-        public int Count { get { return items.Count; } }
 
         public CommandBarControl Add([Optional] object Type, [Optional] object Id, [Optional] object Parameter,
             [Optional] object Before, [Optional] object Temporary)
@@ -68,27 +62,11 @@ namespace Microsoft.Office.Core
             MsoControlType type = Given(Type) ? (MsoControlType)Convert.ToInt32(Type) : MsoControlType.msoControlButton;
             CommandBarControl c;
             if (type == MsoControlType.msoControlButton) c = new CommandBarButton();
-            else if (type == MsoControlType.msoControlPopup) c = new CommandBarPopup();
             else throw new ArgumentException("Unsupported control type: " + type);
             c.Parent = Parent;
-            c.Type = type;
-            c.Parameter = Given(Parameter) ? Convert.ToString(Parameter) : "";
             int pos = Given(Before) ? Convert.ToInt32(Before) : items.Count + 1;
             items.Insert(Math.Max(0, Math.Min(items.Count, pos - 1)), c);
             return c;
-        }
-
-        public CommandBarControl this[object Index]
-        {
-            get
-            {
-                string caption = Index as string;
-                CommandBarControl c = caption != null
-                    ? items.Find(x => string.Equals(x.Caption.Replace("&", ""), caption.Replace("&", ""), StringComparison.OrdinalIgnoreCase))
-                    : Convert.ToInt32(Index) >= 1 && Convert.ToInt32(Index) <= items.Count ? items[Convert.ToInt32(Index) - 1] : null;
-                if (c == null) throw new ArgumentException("Invalid control: " + Index);
-                return c;
-            }
         }
 
         public IEnumerator GetEnumerator() { return items.ToArray().GetEnumerator(); }
@@ -101,21 +79,12 @@ namespace Microsoft.Office.Core
         internal CommandBarControl()
         {
             Caption = "";
-            Tag = "";
-            Visible = true;
             Enabled = true;
         }
 
         public string Caption { get; set; }
-        public string Tag { get; set; }
-        public string Parameter { get; set; }
-        public bool Visible { get; set; }
         public bool Enabled { get; set; }
-        public bool BeginGroup { get; set; }
-        public MsoControlType Type { get; internal set; }
         public CommandBar Parent { get; internal set; }
-
-        public int Index { get { return Parent == null ? 0 : Parent.Controls.items.IndexOf(this) + 1; } }
 
         public void Delete([Optional] object Temporary)
         {
@@ -138,13 +107,5 @@ namespace Microsoft.Office.Core
             var handler = Click;
             if (handler != null) handler(this, ref cancelDefault);
         }
-    }
-
-    public class CommandBarPopup : CommandBarControl
-    {
-        internal CommandBarPopup() { CommandBar = new CommandBar(""); }
-
-        public CommandBar CommandBar { get; private set; }
-        public CommandBarControls Controls { get { return CommandBar.Controls; } }
     }
 }

@@ -44,7 +44,6 @@ namespace Microsoft.Office.Interop.Excel
         public Workbooks Workbooks { get; }
         public Core.CommandBars CommandBars { get; }
         public Workbook ActiveWorkbook { get; internal set; }
-        public dynamic ActiveSheet => ActiveWorkbook?.ActiveWorksheet;
         /// <summary>The active sheet's selection (each sheet keeps its own, A1 at first).</summary>
         public object Selection => ActiveWorkbook?.ActiveWorksheet.Selection;
         public XlMousePointer Cursor { get; set; }
@@ -53,7 +52,6 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>False while Excel shows its own status text, otherwise the text set last.</summary>
         public object StatusBar
         {
-            get => statusBar;
             set
             {
                 object v = value;
@@ -63,24 +61,17 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Workbooks : IEnumerable
+    public class Workbooks
     {
-        private readonly List<Workbook> books = new List<Workbook>();
         private readonly Application app;
-        private int counter;
 
         internal Workbooks(Application app) { this.app = app; }
 
-        public int Count => books.Count;
-        public Workbook this[object Index] => (Index is string s ? books.Find(b => Util.Same(b.Name, s)) : Util.At(books, Index)) ?? throw Util.BadIndex();
-        public IEnumerator GetEnumerator() => books.ToList().GetEnumerator();
-
-        /// <summary>A new one-sheet workbook ("Book2", ...), made the active one.</summary>
+        /// <summary>A new one-sheet workbook, made the active one.</summary>
         public Workbook Add([Optional] object Template)
         {
             if (Template is string) throw new NotSupportedException("Workbooks from template files are not supported here.");
-            var wb = new Workbook(app, "Book" + ++counter);
-            books.Add(wb);
+            var wb = new Workbook(app);
             wb.Activate();
             return wb;
         }
@@ -90,23 +81,20 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal Worksheet ActiveWorksheet;
 
-        internal Workbook(Application app, string name)
+        internal Workbook(Application app)
         {
             Application = app;
-            Name = name;
             Sheets = new Sheets(this);
             ActiveWorksheet = Sheets.AddSheet(0);
         }
 
         public Application Application { get; }
-        public string Name { get; }
         public Sheets Sheets { get; }
-        public Sheets Worksheets => Sheets;
         public dynamic ActiveSheet => ActiveWorksheet;
         public void Activate() => Application.ActiveWorkbook = this;
     }
 
-    public class Sheets : IEnumerable
+    public class Sheets
     {
         internal readonly List<Worksheet> list = new List<Worksheet>();
         private int counter;
@@ -116,7 +104,6 @@ namespace Microsoft.Office.Interop.Excel
         public Workbook Parent { get; }
         public int Count => list.Count;
         public dynamic this[object Index] => Find(Index);
-        public IEnumerator GetEnumerator() => list.ToList().GetEnumerator();
 
         /// <summary>Inserts sheets before/after the given one (default: before the active sheet); the new one becomes active.</summary>
         public dynamic Add([Optional] object Before, [Optional] object After, [Optional] object Count, [Optional] object Type)
@@ -160,17 +147,12 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Workbook Parent { get; }
-        public Application Application => Parent.Application;
         public int Index => Parent.Sheets.list.IndexOf(this) + 1;
         public RangeIndexer Range { get; }
         public Range get_Range(object Cell1, [Optional] object Cell2) => Range[Cell1, Cell2];
         public Shapes Shapes { get; } = new Shapes();
         public Range Cells => new Range(this, new[] { Rect.Sheet });
-        public Range Rows => new Range(this, new[] { Rect.Sheet }, RangeKind.Rows);
-        public Range Columns => new Range(this, new[] { Rect.Sheet }, RangeKind.Columns);
         public bool ProtectContents { get; private set; }
-        /// <summary>True when protected with UserInterfaceOnly, i.e. code may still change the sheet.</summary>
-        public bool ProtectionMode { get; private set; }
         internal Range Selection => selection ?? (selection = Range["A1"]);
 
         public string Name
@@ -183,17 +165,6 @@ namespace Microsoft.Office.Interop.Excel
                 if (Parent.Sheets.list.Any(s => s != this && Util.Same(s.Name, value)))
                     throw new COMException("That name is already taken. Try a different one.", Util.HResult);
                 name = value;
-            }
-        }
-
-        /// <summary>The rectangle spanning every stored cell that has a value or formatting (A1 when none).</summary>
-        public Range UsedRange
-        {
-            get
-            {
-                var keys = cells.Where(kv => kv.Value.Value != null || !kv.Value.IsPlain()).Select(kv => kv.Key).ToList();
-                return keys.Count == 0 ? Range["A1"] : new Range(this, new[] { new Rect(
-                    keys.Min(Key.Row), keys.Min(Key.Col), keys.Max(Key.Row), keys.Max(Key.Col)) });
             }
         }
 
@@ -216,14 +187,13 @@ namespace Microsoft.Office.Interop.Excel
             if (!isProtected) password = Util.Given(Password) ? Convert.ToString(Password) : "";
             isProtected = true;
             ProtectContents = !Util.Given(Contents) || Convert.ToBoolean(Contents);
-            ProtectionMode = Util.Given(UserInterfaceOnly) && Convert.ToBoolean(UserInterfaceOnly);
         }
 
         public void Unprotect([Optional] object Password)
         {
             if (isProtected && password != "" && (Util.Given(Password) ? Convert.ToString(Password) : "") != password)
                 throw new COMException("The password you supplied is not correct.", Util.HResult);
-            isProtected = ProtectContents = ProtectionMode = false;
+            isProtected = ProtectContents = false;
         }
 
         internal Cell Get(int r, int c) => cells.TryGetValue(Key.Of(r, c), out Cell x) ? x : null;
@@ -238,8 +208,6 @@ namespace Microsoft.Office.Interop.Excel
             cell.Value = Input.Parse(v, cell.NumberFormat, out string fmt);
             if (fmt != null) cell.NumberFormat = fmt;
         }
-
-        internal double Width(int c) => widths.TryGetValue(c, out double w) ? w : 8.43;
 
         internal List<KeyValuePair<long, Cell>> StoredIn(Rect a) => cells.Where(kv => a.Contains(Key.Row(kv.Key), Key.Col(kv.Key))).ToList();
 
@@ -345,12 +313,8 @@ namespace Microsoft.Office.Interop.Excel
         internal Cell FirstCell => ws.Get(First.R1, First.C1);
 
         public Worksheet Worksheet => ws;
-        public Worksheet Parent => ws;
-        public Application Application => ws.Application;
         public int Row => First.R1;
         public int Column => First.C1;
-        public string Address => string.Join(",", areas.Select(A1.Address));
-        public Range Cells => new Range(ws, areas);
         /// <summary>As in Excel, Rows and Columns of a multi-area range cover its first area only.</summary>
         public Range Rows => new Range(ws, new[] { First }, RangeKind.Rows);
         public Range Columns => new Range(ws, new[] { First }, RangeKind.Columns);
@@ -360,8 +324,6 @@ namespace Microsoft.Office.Interop.Excel
         public Interior Interior => new Interior(this);
         public Font Font => new Font(this);
         public Borders Borders => new Borders(this);
-        /// <summary>Cells: number of cells; a Rows/Columns range: number of rows/columns.</summary>
-        public int Count => (int)Math.Min(int.MaxValue, areas.Sum(a => kind == RangeKind.Rows ? a.Height : kind == RangeKind.Columns ? a.Width : a.Count));
 
         /// <summary>The cell at (row, column) counted from this range's top-left; one index counts cells row-wise (or rows/columns).</summary>
         public dynamic this[object RowIndex, [Optional] object ColumnIndex]
@@ -419,19 +381,14 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public dynamic Value { get => Value2; set => Value2 = (object)value; }
-
         /// <summary>The first cell as Excel displays it.</summary>
         public string Text => FirstCell == null ? "" : NumFmt.Render(FirstCell.Value, FirstCell.NumberFormat);
 
-        public string NumberFormat { get => (FirstCell ?? Cell.Default).NumberFormat; set => Each(c => c.NumberFormat = value ?? "General"); }
-        public dynamic HorizontalAlignment { get => (FirstCell ?? Cell.Default).HAlign; set => Each(c => c.HAlign = Util.ToInt((object)value)); }
-        public dynamic VerticalAlignment { get => (FirstCell ?? Cell.Default).VAlign; set => Each(c => c.VAlign = Util.ToInt((object)value)); }
-        public dynamic WrapText { get => (FirstCell ?? Cell.Default).Wrap; set => Each(c => c.Wrap = Convert.ToBoolean((object)value)); }
+        public dynamic HorizontalAlignment { set => Each(c => c.HAlign = Util.ToInt((object)value)); }
+        public dynamic VerticalAlignment { set => Each(c => c.VAlign = Util.ToInt((object)value)); }
 
         public dynamic ColumnWidth
         {
-            get => ws.Width(First.C1);
             set
             {
                 double w = Convert.ToDouble((object)value, CultureInfo.InvariantCulture);
@@ -439,14 +396,6 @@ namespace Microsoft.Office.Interop.Excel
                 foreach (Rect a in areas)
                     for (int c = a.C1; c <= a.C2; c++) ws.widths[c] = w;
             }
-        }
-
-        /// <summary>Keeps only each area's top-left value, as merging does (the merge itself is not recorded).</summary>
-        public object Merge([Optional] object Across)
-        {
-            foreach (Rect a in areas)
-                foreach (var kv in ws.StoredIn(a)) if (kv.Key != Key.Of(a.R1, a.C1)) kv.Value.Value = null;
-            return true;
         }
 
         /// <summary>Columns.AutoFit sizes each column to the longest text among this range's cells in it.</summary>
@@ -482,12 +431,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             ws.Activate();
             ws.selection = this;
-            return true;
-        }
-
-        public object Clear()
-        {
-            foreach (Rect a in areas) foreach (var kv in ws.StoredIn(a)) ws.cells.Remove(kv.Key);
             return true;
         }
 
@@ -565,8 +508,6 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Areas(Range[] items) { this.items = items; }
 
-        public int Count => items.Length;
-        public Range this[int Index] => Index >= 1 && Index <= items.Length ? items[Index - 1] : throw Util.BadIndex();
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -583,7 +524,6 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Color { get => Fill ?? 16777215; set => range.Each(c => c.Fill = Util.ToInt((object)value)); }
         public dynamic ColorIndex
         {
-            get => Fill == null ? (int)XlColorIndex.xlColorIndexNone : Palette.Nearest(Fill.Value);
             set => range.Each(c => c.Fill = Palette.FromIndex(Util.ToInt((object)value)));
         }
     }
@@ -595,13 +535,12 @@ namespace Microsoft.Office.Interop.Excel
         internal Font(Range range) { this.range = range; }
 
         private Cell First => range.FirstCell ?? Cell.Default;
-        public dynamic Name { get => First.FontName; set => range.Each(c => c.FontName = Convert.ToString((object)value)); }
-        public dynamic Size { get => First.FontSize; set => range.Each(c => c.FontSize = Convert.ToDouble((object)value, CultureInfo.InvariantCulture)); }
-        public dynamic Bold { get => First.Bold; set => range.Each(c => c.Bold = Convert.ToBoolean((object)value)); }
+        public dynamic Name { set => range.Each(c => c.FontName = Convert.ToString((object)value)); }
+        public dynamic Size { set => range.Each(c => c.FontSize = Convert.ToDouble((object)value, CultureInfo.InvariantCulture)); }
+        public dynamic Bold { set => range.Each(c => c.Bold = Convert.ToBoolean((object)value)); }
         public dynamic Color { get => First.FontColor ?? 0; set => range.Each(c => c.FontColor = Util.ToInt((object)value)); }
         public dynamic ColorIndex
         {
-            get => First.FontColor == null ? (int)XlColorIndex.xlColorIndexAutomatic : Palette.Nearest(First.FontColor.Value);
             set => range.Each(c => c.FontColor = Palette.FromIndex(Util.ToInt((object)value)));
         }
     }
@@ -614,11 +553,9 @@ namespace Microsoft.Office.Interop.Excel
         internal Borders(Range range) { this.range = range; }
 
         public Border this[XlBordersIndex Index] => new Border(range, (int)Index);
-        private Border Left => this[XlBordersIndex.xlEdgeLeft];
-        public dynamic LineStyle { get => Left.LineStyle; set => All(e => e.LineStyle = Util.ToInt((object)value)); }
-        public dynamic Weight { get => Left.Weight; set => All(e => e.Show(e.Weight = Util.ToInt((object)value))); }
-        public dynamic Color { get => Left.Color; set => All(e => e.Show(e.Color = Util.ToInt((object)value))); }
-        public dynamic ColorIndex { get => Left.ColorIndex; set => All(e => e.Show(e.Color = Palette.FromIndex(Util.ToInt((object)value)))); }
+        public dynamic LineStyle { set => All(e => e.LineStyle = Util.ToInt((object)value)); }
+        public dynamic Color { set => All(e => e.Show(e.Color = Util.ToInt((object)value))); }
+        public dynamic ColorIndex { set => All(e => e.Show(e.Color = Palette.FromIndex(Util.ToInt((object)value)))); }
 
         private void All(Action<Edge> f) => range.Each(c => { for (int i = 0; i < 4; i++) f(c.Edge(i)); });
     }
@@ -636,24 +573,11 @@ namespace Microsoft.Office.Interop.Excel
             this.index = index;
         }
 
-        public dynamic LineStyle { get => Read()?.LineStyle ?? (int)XlLineStyle.xlLineStyleNone; set => Apply(e => e.LineStyle = Util.ToInt((object)value)); }
-        public dynamic Weight { get => Read()?.Weight ?? (int)XlBorderWeight.xlThin; set => Apply(e => e.Show(e.Weight = Util.ToInt((object)value))); }
-        public dynamic Color { get => Read()?.Color ?? 0; set => Apply(e => e.Show(e.Color = Util.ToInt((object)value))); }
-        public dynamic ColorIndex
-        {
-            get => Read()?.Color is int c ? Palette.Nearest(c) : (int)XlColorIndex.xlColorIndexAutomatic;
-            set => Apply(e => e.Show(e.Color = Palette.FromIndex(Util.ToInt((object)value))));
-        }
+        public dynamic LineStyle { set => Apply(e => e.LineStyle = Util.ToInt((object)value)); }
+        public dynamic Weight { set => Apply(e => e.Show(e.Weight = Util.ToInt((object)value))); }
+        public dynamic Color { set => Apply(e => e.Show(e.Color = Util.ToInt((object)value))); }
 
         // Sides of a cell: 0 left, 1 top, 2 bottom, 3 right.
-        private Edge Read()
-        {
-            Rect a = range.areas[0];
-            if (index == 11 && a.Width == 1 || index == 12 && a.Height == 1) return null;
-            Cell x = range.ws.Get(index == 9 ? a.R2 : a.R1, index == 10 ? a.C2 : a.C1);
-            return x?.Edges[index == 11 ? 3 : index == 12 ? 2 : index - 7];
-        }
-
         internal void Apply(Action<Edge> f)
         {
             Worksheet ws = range.ws;
@@ -680,9 +604,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Shapes() { }
 
         public int Count => list.Count;
-        public Shape this[object Index] => (Index is string s ? list.Find(x => Util.Same(x.Name, s)) : Util.At(list, Index)) ?? throw Util.BadIndex();
         public IEnumerator GetEnumerator() => list.ToList().GetEnumerator();
-        internal void Remove(Shape s) => list.Remove(s);
 
         /// <summary>Reads the file at once; a width/height below 0 means the picture's own size in points.</summary>
         public Shape AddPicture(string Filename, Core.MsoTriState LinkToFile, Core.MsoTriState SaveWithDocument,
@@ -704,7 +626,7 @@ namespace Microsoft.Office.Interop.Excel
                 }
             }
             catch (Exception) { }
-            var shape = new Shape(this, "Picture " + ++counter, Filename, bytes, pw, ph)
+            var shape = new Shape("Picture " + ++counter)
             {
                 Left = Left, Top = Top, Width = Width < 0 ? pw * 72f / dx : Width, Height = Height < 0 ? ph * 72f / dy : Height,
             };
@@ -715,16 +637,9 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Shape
     {
-        private readonly Shapes owner;
-
-        internal Shape(Shapes owner, string name, string file, byte[] bytes, int pixelWidth, int pixelHeight)
+        internal Shape(string name)
         {
-            this.owner = owner;
             Name = name;
-            SourceFile = file;
-            ImageBytes = bytes;
-            PixelWidth = pixelWidth;
-            PixelHeight = pixelHeight;
         }
 
         public string Name { get; set; }
@@ -732,12 +647,6 @@ namespace Microsoft.Office.Interop.Excel
         public float Top { get; set; }
         public float Width { get; set; }
         public float Height { get; set; }
-        /// <summary>Host-facing: the path the picture came from, its bytes, and its size in pixels (0 when not an image).</summary>
-        public string SourceFile { get; }
-        public byte[] ImageBytes { get; }
-        public int PixelWidth { get; }
-        public int PixelHeight { get; }
-        public void Delete() => owner.Remove(this);
     }
 
     internal sealed class Cell
@@ -748,7 +657,7 @@ namespace Microsoft.Office.Interop.Excel
         public string NumberFormat = "General", FontName = "Calibri";
         public int? Fill, FontColor;
         public double FontSize = 11;
-        public bool Bold, Wrap;
+        public bool Bold;
         public int HAlign = (int)XlHAlign.xlHAlignGeneral, VAlign = (int)XlVAlign.xlVAlignBottom;
         public Edge[] Edges = new Edge[4];
 
@@ -762,7 +671,7 @@ namespace Microsoft.Office.Interop.Excel
             return c;
         }
 
-        public bool IsPlain() => NumberFormat == "General" && Fill == null && FontColor == null && FontName == "Calibri" && FontSize == 11 && !Bold && !Wrap
+        public bool IsPlain() => NumberFormat == "General" && Fill == null && FontColor == null && FontName == "Calibri" && FontSize == 11 && !Bold
             && HAlign == Default.HAlign && VAlign == Default.VAlign && Edges.All(e => e == null || e.LineStyle == (int)XlLineStyle.xlLineStyleNone);
     }
 
@@ -845,21 +754,6 @@ namespace Microsoft.Office.Interop.Excel
             foreach (char ch in letters.ToUpperInvariant())
                 n = ch >= 'A' && ch <= 'Z' ? n * 26 + (ch - 'A' + 1) : throw Util.BadRef();
             return n >= 1 && n <= Grid.Cols ? n : throw Util.BadRef();
-        }
-
-        public static string ColumnName(int c)
-        {
-            string s = "";
-            for (; c > 0; c = (c - 1) / 26) s = (char)('A' + (c - 1) % 26) + s;
-            return s;
-        }
-
-        public static string Address(Rect a)
-        {
-            if (a.C1 == 1 && a.C2 == Grid.Cols) return "$" + a.R1 + ":$" + a.R2;
-            if (a.R1 == 1 && a.R2 == Grid.Rows) return "$" + ColumnName(a.C1) + ":$" + ColumnName(a.C2);
-            string first = "$" + ColumnName(a.C1) + "$" + a.R1;
-            return a.Count == 1 ? first : first + ":$" + ColumnName(a.C2) + "$" + a.R2;
         }
     }
 
@@ -978,13 +872,6 @@ namespace Microsoft.Office.Interop.Excel
             int v = index <= Rgb.Length ? Rgb[index - 1] : throw Util.BadIndex();
             return (v >> 16) & 0xFF | v & 0xFF00 | (v & 0xFF) << 16;
         }
-
-        public static int Nearest(int ole) => Enumerable.Range(1, Rgb.Length).OrderBy(i =>
-        {
-            int p = FromIndex(i).Value;
-            int dr = (p & 0xFF) - (ole & 0xFF), dg = (p >> 8 & 0xFF) - (ole >> 8 & 0xFF), db = (p >> 16 & 0xFF) - (ole >> 16 & 0xFF);
-            return dr * dr + dg * dg + db * db;
-        }).First();
     }
 
     internal static class Util
