@@ -8,7 +8,7 @@ namespace JalroZo
     /// </summary>
     public class frmProgress : Form
     {
-        private ProgressBar progressBar = new ProgressBar { Location = new Point(12, 12), Size = new Size(276, 23) };
+        protected ProgressBar progressBar = new ProgressBar { Location = new Point(12, 12), Size = new Size(276, 23) };
 
         public frmProgress()
         {

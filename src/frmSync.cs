@@ -8,7 +8,7 @@ namespace JalroZo
     /// Asks the range of creation dates to synchronise. Sync sets initProcess and closes the dialog;
     /// the caller then shows the same form again, with hideSync, as its progress window.
     /// </summary>
-    public class frmSync : Form
+    public class frmSync : frmProgress
     {
         public DateTime dtFrom = DateTime.Today;
         public DateTime dtTo = DateTime.Today;
@@ -16,7 +16,6 @@ namespace JalroZo
         private Panel pnlSync = new Panel { Dock = DockStyle.Fill };
         private DateTimePicker dtpFrom = new DateTimePicker { Location = new Point(60, 12), Format = DateTimePickerFormat.Short };
         private DateTimePicker dtpTo = new DateTimePicker { Location = new Point(60, 42), Format = DateTimePickerFormat.Short };
-        private ProgressBar progressBar = new ProgressBar { Location = new Point(12, 12), Size = new Size(276, 23), Visible = false };
 
         public frmSync()
         {
@@ -34,7 +33,7 @@ namespace JalroZo
             pnlSync.Controls.Add(sync);
             pnlSync.Controls.Add(cancel);
             Controls.Add(pnlSync);
-            Controls.Add(progressBar);
+            progressBar.Visible = false;
             AcceptButton = sync;
             CancelButton = cancel;
         }
@@ -47,27 +46,11 @@ namespace JalroZo
             Close();
         }
 
-        /// <summary>
-        /// The owner is Excel's main window. Mono's Form.Show needs a WinForms control as owner, so
-        /// any other window shows the form without one.
-        /// </summary>
-        public new void Show(IWin32Window owner)
-        {
-            if (Control.FromHandle(owner.Handle) != null) base.Show(owner);
-            else base.Show();
-        }
-
         public void hideSync()
         {
             pnlSync.Visible = false;
             progressBar.Visible = true;
             ClientSize = new Size(300, 47);
-        }
-
-        public void showProgress(float percent)
-        {
-            progressBar.Value = (int)percent;
-            progressBar.Refresh();
         }
     }
 }
