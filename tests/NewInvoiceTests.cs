@@ -29,9 +29,7 @@ namespace JalroZo.Tests
             Host.Application.Workbooks.Add();
             Ribbon.btnNewInv.Enabled = true;
             Ribbon.btnRegister.Enabled = false;
-            Ui ui = new Ui();
-            using (ui)
-                Do("click New Invoice");
+            Ui ui = Click("New Invoice");
 
             Excel.Workbook book = Host.Application.ActiveWorkbook;
             Assert.Equal(2, book.Sheets.Count);

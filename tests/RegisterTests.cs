@@ -10,10 +10,7 @@ namespace JalroZo.Tests
         {
             Key = "";
             Ribbon.btnRegister.Enabled = true;
-            Ui ui = new Ui(answers);
-            using (ui)
-                Do("click Register");
-            return ui;
+            return Click("Register", answers);
         }
 
         [Fact]

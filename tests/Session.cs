@@ -99,16 +99,14 @@ namespace JalroZo.Tests
             Host.Application.Workbooks.Add();
             Key = "";
             Ribbon.btnRegister.Enabled = true;
-            using (new Ui(Ui.Fill(email), Ui.Fill("Asha Traders", "9876543210"), f => Ui.Fill(SentCode(email))(f)))
-                Do("click btnRegister");
+            Click("Register", Ui.Fill(email), Ui.Fill("Asha Traders", "9876543210"), f => Ui.Fill(SentCode(email))(f));
         }
 
         public static void NewWorkbook()
         {
             Host.Application.Workbooks.Add();
             Ribbon.btnNewInv.Enabled = true;
-            using (new Ui())
-                Do("click btnNewInv");
+            Click("New Invoice");
         }
 
         public static readonly string Tomorrow = DateTime.Today.AddDays(1).ToString("dd-MM-yyyy");
