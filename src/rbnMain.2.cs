@@ -257,7 +257,7 @@ namespace JalroZo
                     _error = true;
                     Globals.ThisAddIn.Application.ScreenUpdating = true;
                 }
-                oProgress.showProgress(50);
+                if (oProgress != null) oProgress.showProgress(50);
 
                 if ((!_next && validRowCount == 0) || _error == true)
                 {

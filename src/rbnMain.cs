@@ -296,8 +296,7 @@ namespace JalroZo
                 }
                 System.Windows.Forms.MessageBox.Show("SelmeVel Excel Invoicing registration successfully done.\nPlease use 'Add Invoice' sheet to add customer data and request payments.");
 
-                // A null activeWorkbook means New Invoice has not built a workbook in this
-                // session.
+                // A null activeWorkbook means New Invoice has not been used in this session.
                 if (activeWorkbook == null)
                 {
                     btnNewInv.Enabled = true;
@@ -318,8 +317,8 @@ namespace JalroZo
         {
             bool isAuth = true;
 
-            // Sheets are built only when the active workbook lacks the marker. A second click on a
-            // marked workbook skips straight to the registration check.
+            // Sheets are built only when the active workbook lacks the marker. A click on a marked
+            // workbook takes that workbook as it is and skips to the registration check.
             isAuth = WorksheetForInvoicing;
 
             if (!isAuth)
@@ -344,6 +343,8 @@ namespace JalroZo
                 // were rendered.
                 WorksheetForInvoicing = true;
             }
+            else
+                activeWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
 
             btnNewInv.Enabled = false;
             // Until registration succeeds, only the Register button stays usable.

@@ -39,6 +39,22 @@ namespace JalroZo.Tests
         }
 
         [Fact]
+        public void Send_takes_an_invoicing_workbook_that_New_Invoice_finds_already_marked()
+        {
+            NewRegisteredWorkbook();
+            // As in a new session that opens the saved invoicing workbook after Excel started.
+            Ribbon.activeWorkbook = null;
+            Ribbon.btnNewInv.Enabled = true;
+            Click("New Invoice");
+            TypeRows(new[] { "Ravi Kumar", "ravi@cust.com", "", "Website design", "1500" });
+
+            Ui ui = Click("Send Invoice");
+
+            Assert.Contains("1 Invoice(s) processed", ui.Messages.Single());
+            Assert.Equal("UNPAID", Text(Sheet(2), 5, 6));
+        }
+
+        [Fact]
         public void Synchronize_marks_a_paid_invoice_and_leaves_the_others_unpaid()
         {
             SendThreeInvoices();
