@@ -65,7 +65,9 @@ namespace JalroZo
                     {
                         Globals.ThisAddIn.Application.StatusBar = "Ready";
 
+                        ip.Dispose();
                         win.ReleaseHandle();
+                        this.SheetProtect(this.activeWorksheet);
                         return;
                     }
 

@@ -63,6 +63,7 @@ namespace JalroZo.Tests
             Ui ui = Click("Synchronize", Ui.Cancel);
             Assert.Equal("UNPAID", Text(Sheet(2), 6, 6));
             Assert.Empty(ui.Messages);
+            Assert.True(Sheet(2).ProtectContents);
 
             ui = Click("Synchronize", Ui.Fill(DateTime.Today.AddDays(-1), DateTime.Today));
             Assert.Contains("3 Invoice(s) synced", ui.Messages.Single());
