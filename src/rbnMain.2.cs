@@ -349,7 +349,7 @@ namespace JalroZo
 
                         // sequenceId is rowIndex - 4, so row 5 is sent as "1". The amount is
                         // rounded to 2 decimals, e.g. 120.456 becomes 120.46.
-                        string invoiceJSON = "{\"sequenceId\":\"" + (rowIndex - 5 + 1) + "\",\"invoiceDescription\" : \"" + (custDescription.Value2) + "\",\"amount\" : {\"subAmount\" : " + Math.Round(Convert.ToDouble(totalAmount.Value2), 2).ToString()
+                        string invoiceJSON = "{\"sequenceId\":\"" + (rowIndex - 5 + 1) + "\",\"invoiceDescription\" : \"" + (custDescription.Value2) + "\",\"amount\" : {\"subAmount\" : " + Math.Round(Convert.ToDouble(totalAmount.Value2), 2).ToString(System.Globalization.CultureInfo.InvariantCulture)
                             + "}, \"addedOn\":\"\",\"expiryDate\" : \"" + cXpDt + "\",\"invoiceStatus\" : \"active\",\"maxPaymentsAllowed\" : \"\",\"userDetails\" : {\"name\" : \""
                             + (custName.Value2) + "\",\"phone_number\" : \"" + cm + "\" ,\"alternate_number\" :   \"\",\"email\" : \"" + (ce) + "\"},\"source\" : \"excEl_plugin\","
                             + channels;

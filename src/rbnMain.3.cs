@@ -189,7 +189,7 @@ namespace JalroZo
                                         // format. Anything else throws, the catch shows the
                                         // message, and the remaining rows are left as they are.
                                         DateTime expiresOn = DateTime.ParseExact(o.invoiceSearchResponse.expiryDate, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                                        float paidAmount = float.Parse(o.amountCollected);
+                                        float paidAmount = float.Parse(o.amountCollected, CultureInfo.InvariantCulture);
 
                                         // Any positive collected amount counts as paid.
                                         if (paidAmount > 0)

@@ -13,7 +13,7 @@ namespace JalroZo.Tests
         public void Send_moves_each_sent_row_to_the_status_sheet_as_unpaid()
         {
             int before = Store.Invoices.Count;
-            Ui ui = SendThreeInvoices();
+            Ui ui = InCulture("fr-FR", SendThreeInvoices);
 
             Assert.Contains("3 Invoice(s) processed", ui.Messages.Single());
             var sent = Store.Invoices.Skip(before).ToList();
@@ -65,7 +65,7 @@ namespace JalroZo.Tests
             Assert.Empty(ui.Messages);
             Assert.True(Sheet(2).ProtectContents);
 
-            ui = Click("Synchronize", Ui.Fill(DateTime.Today.AddDays(-1), DateTime.Today));
+            ui = InCulture("fr-FR", () => Click("Synchronize", Ui.Fill(DateTime.Today.AddDays(-1), DateTime.Today)));
             Assert.Contains("3 Invoice(s) synced", ui.Messages.Single());
             Assert.Equal(new[] { "UNPAID", "PAID", "UNPAID" }, new[] { 5, 6, 7 }.Select(r => Text(Sheet(2), r, 6)));
             Assert.Equal("33cc00", Fill(Sheet(2), 6, 6));

@@ -137,6 +137,15 @@ namespace JalroZo.Tests
                     Do("set " + (char)('A' + c) + (5 + r) + " " + rows[r][c]);
         }
 
+        /// <summary>Runs a user's action under a regional format, e.g. fr-FR with its decimal comma.</summary>
+        public static T InCulture<T>(string culture, Func<T> action)
+        {
+            System.Globalization.CultureInfo before = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            try { return action(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = before; }
+        }
+
         public static string Text(Excel.Worksheet sheet, int row, int column)
         {
             return ((Excel.Range)sheet.Cells[row, column]).Text;
