@@ -292,7 +292,8 @@ namespace JalroZo
                 }
                 catch (System.Configuration.ConfigurationErrorsException)
                 {
-                    Console.WriteLine("Error writing app settings");
+                    System.Windows.Forms.MessageBox.Show("SolroVia registration failed...Error writing app settings");
+                    return;
                 }
                 System.Windows.Forms.MessageBox.Show("SelmeVel Excel Invoicing registration successfully done.\nPlease use 'Add Invoice' sheet to add customer data and request payments.");
 
