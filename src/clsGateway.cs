@@ -42,7 +42,7 @@ namespace JalroZo
         /// </summary>
         public clsGateway()
         {
-            GatewayURL = "https://test.solrovia.com/invoicing/merchant";
+            GatewayURL = "https://test.solrovia.com";
             Enc_Key = "";
             setSecurity();
         }
@@ -80,7 +80,7 @@ namespace JalroZo
         public string getOtk()
         {
             string otk = "";
-            if (MerchantID == "") return otk;
+            if (string.IsNullOrEmpty(MerchantID)) return otk;
 
             try
             {
