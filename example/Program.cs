@@ -38,10 +38,6 @@ namespace ExcelStandIn
         /// <summary>Starts Excel with its empty first workbook, loads the add-in and shows its ribbon.</summary>
         public void Start()
         {
-            // The add-in reads each gateway reply to its end without closing it. The .NET Framework
-            // under Excel frees the connection then; Mono holds it until the reply is closed, so
-            // past two replies every request would wait. Lift Mono's limit of two per server.
-            System.Net.ServicePointManager.DefaultConnectionLimit = int.MaxValue;
             Application = new Excel.Application();
             Application.StatusBarChanged += text => output.WriteLine("[status bar] " + text);
             Type addInType = Assembly.Load("JalroZo").GetTypes().First(t => typeof(AddInBase).IsAssignableFrom(t));

@@ -283,15 +283,17 @@ namespace JalroZo
 
                 var httpResponse = httpWebRequest.GetResponse();
                 if (httpResponse == null) return null;
-                var streamReader = new StreamReader(httpResponse.GetResponseStream());
-                // Deserialization errors are not WebExceptions, so they escape the catch below
-                // unchanged.
-                clsInvoiceResponse.RootObject dobj = JsonConvert.DeserializeObject<clsInvoiceResponse.RootObject>(streamReader.ReadToEnd());
-                // DeserializeObject returns null for an empty body, so callers must handle a null
-                // result as well as a thrown exception.
-                if (dobj == null) return null;
+                using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
+                {
+                    // Deserialization errors are not WebExceptions, so they escape the catch below
+                    // unchanged.
+                    clsInvoiceResponse.RootObject dobj = JsonConvert.DeserializeObject<clsInvoiceResponse.RootObject>(streamReader.ReadToEnd());
+                    // DeserializeObject returns null for an empty body, so callers must handle a null
+                    // result as well as a thrown exception.
+                    if (dobj == null) return null;
 
-                return dobj;
+                    return dobj;
+                }
             }
             catch (System.Net.WebException e)
             {
@@ -392,8 +394,8 @@ namespace JalroZo
                 // message, so the body of an error reply is lost.
                 System.Net.WebResponse resp = req.GetResponse();
                 if (resp == null) return null;
-                System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-                return sr.ReadToEnd().Trim();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
+                    return sr.ReadToEnd().Trim();
             }
             catch (System.Net.WebException e)
             {
@@ -413,8 +415,8 @@ namespace JalroZo
             }
 
             System.Net.WebResponse resp = req.GetResponse();
-            System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream());
-            return sr.ReadToEnd().Trim();
+            using (System.IO.StreamReader sr = new System.IO.StreamReader(resp.GetResponseStream()))
+                return sr.ReadToEnd().Trim();
         }
     }
 }
