@@ -34,12 +34,12 @@ namespace JalroZo
                 List<int> RowList = new List<int>();
                 Microsoft.Office.Interop.Excel.Range selection = Globals.ThisAddIn.Application.Selection as Microsoft.Office.Interop.Excel.Range;
                 // EntireRow widens the selection so any selected cell counts its whole row. A row
-                // covered by two overlapping areas is added twice and handled twice.
+                // covered by two overlapping areas is taken once.
                 foreach (Microsoft.Office.Interop.Excel.Range area in selection.EntireRow.Areas)
                 {
                     foreach (Microsoft.Office.Interop.Excel.Range row in area.Rows)
                     {                        
-                        RowList.Add(row.Row);
+                        if (!RowList.Contains(row.Row)) RowList.Add(row.Row);
                     }                    
                 }
 
