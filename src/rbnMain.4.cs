@@ -24,13 +24,13 @@ namespace JalroZo
                 "Do you want to re-send all the unpaid invoices in the sheet?",
                 "Re-send All Unpaid Invoices", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                 MessageBoxDefaultButton.Button1);
-            if (result == DialogResult.No) return;
+            if (result == DialogResult.No) { wnd.ReleaseHandle(); return; }
 
             activeWorksheet = activeWorkbook.Sheets[2];
             SheetUnProtect(activeWorksheet);
             try
             {
-                if (!WorksheetInvoicesSent) return;
+                if (!WorksheetInvoicesSent) { wnd.ReleaseHandle(); return; }
                 Globals.ThisAddIn.Application.StatusBar = "Re-sending Invoices...Please wait...";
                 progressForm = new frmProgress();
                 progressForm.Show(wnd);
