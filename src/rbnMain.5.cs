@@ -28,6 +28,7 @@ namespace JalroZo
             // with removeTempLogoFile.
             string filename = Path.GetTempFileName();
             myObj.Save(filename);
+            myObj.Dispose();
 
             return filename;
         }
@@ -45,6 +46,7 @@ namespace JalroZo
 
             string filename = Path.GetTempFileName();
             myObj.Save(filename);
+            myObj.Dispose();
 
             return filename;
         }
