@@ -40,8 +40,8 @@ namespace JalroZo
                     activeWorksheet = activeWorkbook.Sheets[1];
                     Globals.ThisAddIn.Application.StatusBar = "Creating Invoices... Please wait...";
                     oProgress = new frmProgress();
-                    oProgress.Show(iWin32Window);
                     oProgress.StartPosition = FormStartPosition.CenterScreen;
+                    oProgress.Show(iWin32Window);
                     oProgress.FormBorderStyle = FormBorderStyle.None;
                     oProgress.showProgress(10);
                     // Screen updating stays off during the row-by-row scan and is switched back on

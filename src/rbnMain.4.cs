@@ -33,8 +33,8 @@ namespace JalroZo
                 if (!WorksheetInvoicesSent) { wnd.ReleaseHandle(); return; }
                 Globals.ThisAddIn.Application.StatusBar = "Re-sending Invoices...Please wait...";
                 progressForm = new frmProgress();
-                progressForm.Show(wnd);
                 progressForm.StartPosition = FormStartPosition.CenterScreen;
+                progressForm.Show(wnd);
                 progressForm.FormBorderStyle = FormBorderStyle.None;
                 progressForm.showProgress(10);
 
