@@ -113,16 +113,16 @@ namespace JalroZo
             Workbook xlWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
             Worksheet inputSheet = xlWorkbook.Sheets[1];
             Worksheet outputSheet = xlWorkbook.Sheets[2];
-            Range source_cell1 = inputSheet.Cells[sourceRow, 1] as Range;//Invoice Ref
-            Range source_cell2 = inputSheet.Cells[sourceRow, 2] as Range; // Amount
-            Range source_cell3 = inputSheet.Cells[sourceRow, 3] as Range; // Email ID
-            Range source_cell4 = inputSheet.Cells[sourceRow, 4] as Range; // Merchant Name
-            Range source_cell5 = inputSheet.Cells[sourceRow, 5] as Range; // Merchant Key
-            outputSheet.Cells[NewStatusRow, 1] = source_cell1.Value2;//Invoice Ref
-            outputSheet.Cells[NewStatusRow, 2] = source_cell2.Value2;//Amount
-            outputSheet.Cells[NewStatusRow, 3] = source_cell3.Value2;// Email ID
-            outputSheet.Cells[NewStatusRow, 4] = source_cell4.Value2;// Merch Name
-            outputSheet.Cells[NewStatusRow, 5] = source_cell5.Value2;//merch key
+            Range source_cell1 = inputSheet.Cells[sourceRow, 1] as Range; // Customer Name
+            Range source_cell2 = inputSheet.Cells[sourceRow, 2] as Range; // Email
+            Range source_cell3 = inputSheet.Cells[sourceRow, 3] as Range; // Mobile No
+            Range source_cell4 = inputSheet.Cells[sourceRow, 4] as Range; // Description
+            Range source_cell5 = inputSheet.Cells[sourceRow, 5] as Range; // Total Amount
+            outputSheet.Cells[NewStatusRow, 1] = source_cell1.Value2;//Customer Name
+            outputSheet.Cells[NewStatusRow, 2] = source_cell2.Value2;//Email
+            outputSheet.Cells[NewStatusRow, 3] = source_cell3.Value2;//Mobile No
+            outputSheet.Cells[NewStatusRow, 4] = source_cell4.Value2;//Description
+            outputSheet.Cells[NewStatusRow, 5] = source_cell5.Value2;//Total Amount
             outputSheet.Cells[NewStatusRow, 6] = status;//status
             Range destination_cell = outputSheet.Cells[NewStatusRow, 6] as Range;
             // Clears any earlier fill so only UNPAID rows end up amber.

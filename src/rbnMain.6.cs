@@ -50,7 +50,7 @@ namespace JalroZo
                 foreach (int selectedRow in RowList)
                 {
                     // Column 6 holds the status text compared against "UNPAID"; columns 7, 2 and 3
-                    // hold mobile, name and email.
+                    // hold the payment link, email and mobile.
                     Range eachRowRefNo = activeWorksheet.Cells[selectedRow, 6] as Range;
 
                     if (eachRowRefNo.Value2 != null && eachRowRefNo.Value2 != "")
