@@ -48,8 +48,8 @@ namespace JalroZo
                 {
                     Range InvoiceReference = this.activeWorksheet.Cells[activeRow, 7] as Range;
                     Range InvoiceEmailID = this.activeWorksheet.Cells[activeRow, 2] as Range;
-                    Range InvoiceMerchantName = this.activeWorksheet.Cells[activeRow, 3] as Range;
-                    string invoiceMerchantName = Convert.ToString(InvoiceMerchantName.Value2) ?? "";
+                    Range InvoiceMobileNo = this.activeWorksheet.Cells[activeRow, 3] as Range;
+                    string invoiceMobileNo = Convert.ToString(InvoiceMobileNo.Value2) ?? "";
                     string invoiceReference = Convert.ToString(InvoiceReference.Value2) ?? "";
                     string invoiceEmailId = Convert.ToString(InvoiceEmailID.Value2) ?? "";
 
@@ -62,7 +62,7 @@ namespace JalroZo
                         // Lets Excel and the progress form process messages before the gateway
                         // call.
                         System.Windows.Forms.Application.DoEvents();
-                        var resendResult = g.resendInvoice(invoiceReference, invoiceEmailId, invoiceMerchantName);
+                        var resendResult = g.resendInvoice(invoiceReference, invoiceEmailId, invoiceMobileNo);
 
                         String resendInvoiceStatus = resendResult.result.status;
                         // Red marks any gateway status other than SUCCESS; success keeps the amber

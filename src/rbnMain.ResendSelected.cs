@@ -51,20 +51,20 @@ namespace JalroZo
                 {
                     // Column 6 holds the status text compared against "UNPAID"; columns 7, 2 and 3
                     // hold the payment link, email and mobile.
-                    Range eachRowRefNo = activeWorksheet.Cells[selectedRow, 6] as Range;
+                    Range eachRowStatus = activeWorksheet.Cells[selectedRow, 6] as Range;
 
-                    if (eachRowRefNo.Value2 != null && eachRowRefNo.Value2 != "")
+                    if (eachRowStatus.Value2 != null && eachRowStatus.Value2 != "")
                     {
-                        //Process only if reference number exists
-                        Range eachRowMobileNo = activeWorksheet.Cells[selectedRow, 7] as Range;
-                        Range eachRowCustName = activeWorksheet.Cells[selectedRow, 2] as Range;
-                        Range eachRowCustEmail = activeWorksheet.Cells[selectedRow, 3] as Range;
+                        //Process only if a status exists
+                        Range eachRowLink = activeWorksheet.Cells[selectedRow, 7] as Range;
+                        Range eachRowEmail = activeWorksheet.Cells[selectedRow, 2] as Range;
+                        Range eachRowMobileNo = activeWorksheet.Cells[selectedRow, 3] as Range;
 
-                        string MobileEmail = Convert.ToString(eachRowCustEmail.Value2) ?? "";
-                        string CustName = Convert.ToString(eachRowCustName.Value2) ?? "";
                         string MobileNo = Convert.ToString(eachRowMobileNo.Value2) ?? "";
+                        string Email = Convert.ToString(eachRowEmail.Value2) ?? "";
+                        string PaymentLink = Convert.ToString(eachRowLink.Value2) ?? "";
 
-                        if (eachRowRefNo.Value2 == "UNPAID" && MobileNo != "")
+                        if (eachRowStatus.Value2 == "UNPAID" && PaymentLink != "")
                         {
                             // A missing gwurl or enc_key setting throws here; the catch then stops
                             // the remaining rows.
@@ -74,16 +74,16 @@ namespace JalroZo
                             // Lets Excel pump messages between gateway calls while screen updating
                             // is off.
                             System.Windows.Forms.Application.DoEvents();
-                            clsInvoiceResendResponse.RootObject invoiceResult = gw.resendInvoice(MobileNo, CustName, MobileEmail);
+                            clsInvoiceResendResponse.RootObject invoiceResult = gw.resendInvoice(PaymentLink, Email, MobileNo);
 
                             string InvSendStatus = invoiceResult.result.status;
 
                             // ToOle gives the colour value Excel's Interior.Color takes. Any
                             // status other than "SUCCESS" turns red.
                             if (InvSendStatus != "SUCCESS")
-                                eachRowRefNo.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(255, 0, 0));
+                                eachRowStatus.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(255, 0, 0));
                             else
-                                eachRowRefNo.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(253, 199, 91));
+                                eachRowStatus.Interior.Color = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(253, 199, 91));
                             // Counts every attempted resend, whether or not the gateway reported
                             // success.
                             InvoiceCount = InvoiceCount + 1;
