@@ -60,12 +60,12 @@ namespace JalroZo
         {
             if (errorText != "")
             {
-                Range rg1 = activeWorksheet.Cells[4, 7] as Range;
+                Range rg1 = activeWorksheet.Cells[4, colError] as Range;
 
                 // Column G is the error column; its row 4 header is written and styled only once.
                 if (Convert.ToString(rg1.Value2) != "Error")
                 {
-                    activeWorksheet.Cells[4, 7] = "Error";
+                    activeWorksheet.Cells[4, colError] = "Error";
                     rg1.Interior.Color = ColorTranslator.ToOle(Color.FromArgb(141, 180, 247));
                     rg1.Font.Name = "Calibri";
                     rg1.Font.Size = 11;
@@ -74,7 +74,7 @@ namespace JalroZo
                     rg1.HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 }
 
-                Range rg = activeWorksheet.Cells[row, 7] as Range;
+                Range rg = activeWorksheet.Cells[row, colError] as Range;
                 rg.Font.Name = "Calibri";
                 rg.Font.Size = 11;
                 rg.Font.Bold = true;
@@ -92,7 +92,7 @@ namespace JalroZo
                     if (text == "") text = errorText;
                     else text += "; " + errorText;
 
-                    activeWorksheet.Cells[row, 7] = text;
+                    activeWorksheet.Cells[row, colError] = text;
                 }
 
                 Range rgdata = activeWorksheet.Cells[row, col] as Range;
@@ -113,7 +113,7 @@ namespace JalroZo
                 rgdata.Borders.LineStyle = XlLineStyle.xlLineStyleNone;
                 // Clearing a column F cell's borders removes the table's right edge, so the thin
                 // black edge is redrawn over F3:F303.
-                if (col == 6)
+                if (col == colExpiry)
                 {
                     Range range = (Range)activeWorksheet.get_Range("f3", "f303");
                     range.Borders[XlBordersIndex.xlEdgeRight].LineStyle = XlLineStyle.xlContinuous;
@@ -124,7 +124,7 @@ namespace JalroZo
         }
         public void removeErrorMsg(int row)
         {
-            activeWorksheet.Cells[row, 7] = "";
+            activeWorksheet.Cells[row, colError] = "";
         }
 
         public void removeErrorCol()

@@ -19,7 +19,7 @@ namespace JalroZo
             // Wraps the Excel main window so the progress form can be shown with Excel as its
             // owner.
             wnd.AssignHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
-            int activeRow = 5;
+            int activeRow = rowData;
             DialogResult result = MessageBox.Show(
                 "Do you want to re-send all the unpaid invoices in the sheet?",
                 "Re-send All Unpaid Invoices", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
@@ -40,15 +40,15 @@ namespace JalroZo
 
                 int successfulResends = 0;
 
-                Range cell = this.activeWorksheet.Cells[activeRow, 6] as Range;
+                Range cell = this.activeWorksheet.Cells[activeRow, colStatus] as Range;
                 Globals.ThisAddIn.Application.ScreenUpdating = false;
                 // Stops at the first blank status in column 6, so rows below a gap are not
                 // visited.
                 while (cell.Value2 != null && cell.Value2 != "")
                 {
-                    Range InvoiceReference = this.activeWorksheet.Cells[activeRow, 7] as Range;
-                    Range InvoiceEmailID = this.activeWorksheet.Cells[activeRow, 2] as Range;
-                    Range InvoiceMobileNo = this.activeWorksheet.Cells[activeRow, 3] as Range;
+                    Range InvoiceReference = this.activeWorksheet.Cells[activeRow, colLink] as Range;
+                    Range InvoiceEmailID = this.activeWorksheet.Cells[activeRow, colEmail] as Range;
+                    Range InvoiceMobileNo = this.activeWorksheet.Cells[activeRow, colMobile] as Range;
                     string invoiceMobileNo = Convert.ToString(InvoiceMobileNo.Value2) ?? "";
                     string invoiceReference = Convert.ToString(InvoiceReference.Value2) ?? "";
                     string invoiceEmailId = Convert.ToString(InvoiceEmailID.Value2) ?? "";
@@ -79,7 +79,7 @@ namespace JalroZo
                     progressForm.showProgress((float)activeRow / (float)(NewStatusRow - 1) * 100);
                     System.Windows.Forms.Application.DoEvents();
                     activeRow++;
-                    cell = this.activeWorksheet.Cells[activeRow, 6] as Range;
+                    cell = this.activeWorksheet.Cells[activeRow, colStatus] as Range;
                 }
                 Globals.ThisAddIn.Application.ScreenUpdating = true;
                 MessageBox.Show(successfulResends.ToString() + " Invoice(s) re-sent. Check status for each invoice.");
@@ -113,31 +113,31 @@ namespace JalroZo
             Workbook xlWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
             Worksheet inputSheet = xlWorkbook.Sheets[1];
             Worksheet outputSheet = xlWorkbook.Sheets[2];
-            Range source_cell1 = inputSheet.Cells[sourceRow, 1] as Range; // Customer Name
-            Range source_cell2 = inputSheet.Cells[sourceRow, 2] as Range; // Email
-            Range source_cell3 = inputSheet.Cells[sourceRow, 3] as Range; // Mobile No
-            Range source_cell4 = inputSheet.Cells[sourceRow, 4] as Range; // Description
-            Range source_cell5 = inputSheet.Cells[sourceRow, 5] as Range; // Total Amount
-            outputSheet.Cells[NewStatusRow, 1] = source_cell1.Value2;//Customer Name
-            outputSheet.Cells[NewStatusRow, 2] = source_cell2.Value2;//Email
-            outputSheet.Cells[NewStatusRow, 3] = source_cell3.Value2;//Mobile No
-            outputSheet.Cells[NewStatusRow, 4] = source_cell4.Value2;//Description
-            outputSheet.Cells[NewStatusRow, 5] = source_cell5.Value2;//Total Amount
-            outputSheet.Cells[NewStatusRow, 6] = status;//status
-            Range destination_cell = outputSheet.Cells[NewStatusRow, 6] as Range;
+            Range source_cell1 = inputSheet.Cells[sourceRow, colName] as Range; // Customer Name
+            Range source_cell2 = inputSheet.Cells[sourceRow, colEmail] as Range; // Email
+            Range source_cell3 = inputSheet.Cells[sourceRow, colMobile] as Range; // Mobile No
+            Range source_cell4 = inputSheet.Cells[sourceRow, colDesc] as Range; // Description
+            Range source_cell5 = inputSheet.Cells[sourceRow, colTotal] as Range; // Total Amount
+            outputSheet.Cells[NewStatusRow, colName] = source_cell1.Value2;//Customer Name
+            outputSheet.Cells[NewStatusRow, colEmail] = source_cell2.Value2;//Email
+            outputSheet.Cells[NewStatusRow, colMobile] = source_cell3.Value2;//Mobile No
+            outputSheet.Cells[NewStatusRow, colDesc] = source_cell4.Value2;//Description
+            outputSheet.Cells[NewStatusRow, colTotal] = source_cell5.Value2;//Total Amount
+            outputSheet.Cells[NewStatusRow, colStatus] = status;//status
+            Range destination_cell = outputSheet.Cells[NewStatusRow, colStatus] as Range;
             // Clears any earlier fill so only UNPAID rows end up amber.
             destination_cell.Interior.ColorIndex = 0;
             if (status == "UNPAID")
                 destination_cell.Interior.Color = ColorTranslator.ToOle(Color.FromArgb(253, 199, 91));
             // Empty values leave the target cell as it was.
             if (invoiceid != "")
-                outputSheet.Cells[NewStatusRow, 8] = invoiceid;//invoice id
+                outputSheet.Cells[NewStatusRow, colInvoiceID] = invoiceid;//invoice id
             // Column 7 is what btnResend_Click reads back as the invoice reference, so a row
             // written without a link is never re-sent.
             if (invoicelink != "")
-                outputSheet.Cells[NewStatusRow, 7] = invoicelink;//inv link
+                outputSheet.Cells[NewStatusRow, colLink] = invoicelink;//inv link
             if (createdon != "")
-                outputSheet.Cells[NewStatusRow, 9] = createdon;//created on
+                outputSheet.Cells[NewStatusRow, colCreatedOn] = createdon;//created on
             if (expireson != "")//expires on
                 outputSheet.Cells[NewStatusRow, colExpiresOn] = expireson;//expires on
 

@@ -51,14 +51,14 @@ namespace JalroZo
                 {
                     // Column 6 holds the status text compared against "UNPAID"; columns 7, 2 and 3
                     // hold the payment link, email and mobile.
-                    Range eachRowStatus = activeWorksheet.Cells[selectedRow, 6] as Range;
+                    Range eachRowStatus = activeWorksheet.Cells[selectedRow, colStatus] as Range;
 
                     if (eachRowStatus.Value2 != null && eachRowStatus.Value2 != "")
                     {
                         //Process only if a status exists
-                        Range eachRowLink = activeWorksheet.Cells[selectedRow, 7] as Range;
-                        Range eachRowEmail = activeWorksheet.Cells[selectedRow, 2] as Range;
-                        Range eachRowMobileNo = activeWorksheet.Cells[selectedRow, 3] as Range;
+                        Range eachRowLink = activeWorksheet.Cells[selectedRow, colLink] as Range;
+                        Range eachRowEmail = activeWorksheet.Cells[selectedRow, colEmail] as Range;
+                        Range eachRowMobileNo = activeWorksheet.Cells[selectedRow, colMobile] as Range;
 
                         string MobileNo = Convert.ToString(eachRowMobileNo.Value2) ?? "";
                         string Email = Convert.ToString(eachRowEmail.Value2) ?? "";

@@ -25,7 +25,7 @@ namespace JalroZo
                 bool _next = true;
                 bool _stopOnerror = false;
                 bool _error = false;
-                int rowIndex = 5;
+                int rowIndex = rowData;
                 int validRowCount = 0;
                 frmProgress oProgress = null;
                 //Create iWin32Window object
@@ -51,12 +51,12 @@ namespace JalroZo
                     while (_next)
                     {
                         //Read all the user row data now into variables
-                        Excel.Range custName = activeWorksheet.Cells[rowIndex, 1] as Excel.Range;
-                        Excel.Range custEmail = activeWorksheet.Cells[rowIndex, 2] as Excel.Range;
-                        Excel.Range custMobileNo = activeWorksheet.Cells[rowIndex, 3] as Excel.Range;
-                        Excel.Range custDescription = activeWorksheet.Cells[rowIndex, 4] as Excel.Range;
-                        Excel.Range totalAmount = activeWorksheet.Cells[rowIndex, 5] as Excel.Range;
-                        Excel.Range custExpDate = activeWorksheet.Cells[rowIndex, 6] as Excel.Range;
+                        Excel.Range custName = activeWorksheet.Cells[rowIndex, colName] as Excel.Range;
+                        Excel.Range custEmail = activeWorksheet.Cells[rowIndex, colEmail] as Excel.Range;
+                        Excel.Range custMobileNo = activeWorksheet.Cells[rowIndex, colMobile] as Excel.Range;
+                        Excel.Range custDescription = activeWorksheet.Cells[rowIndex, colDesc] as Excel.Range;
+                        Excel.Range totalAmount = activeWorksheet.Cells[rowIndex, colTotal] as Excel.Range;
+                        Excel.Range custExpDate = activeWorksheet.Cells[rowIndex, colExpiry] as Excel.Range;
                         string cn = Convert.ToString(custName.Value2);
                         if (cn == null) cn = "";
                         else cn = cn.Trim();
@@ -106,23 +106,23 @@ namespace JalroZo
                                 if (!match.Success)
                                 {
                                     _next = false;
-                                    setError(rowIndex, 1, "Invalid Customer Name.");
+                                    setError(rowIndex, colName, "Invalid Customer Name.");
                                 }
                                 else
-                                    setError(rowIndex, 1, "");
+                                    setError(rowIndex, colName, "");
                             }
                             else
-                                setError(rowIndex, 1, "");
+                                setError(rowIndex, colName, "");
 
                             custEmail.Activate();
                             //Validate email address 
-                            setError(rowIndex, 2, "");
-                            setError(rowIndex, 3, "");
+                            setError(rowIndex, colEmail, "");
+                            setError(rowIndex, colMobile, "");
                             if (ce == "" && cm == "")
                             {
                                 _next = false;
-                                setError(rowIndex, 2, "Email address or Mobile number is required.");
-                                setError(rowIndex, 3, ";");
+                                setError(rowIndex, colEmail, "Email address or Mobile number is required.");
+                                setError(rowIndex, colMobile, ";");
                             }
                             else
                             {
@@ -133,11 +133,11 @@ namespace JalroZo
                                     if (!match.Success)
                                     {
                                         _next = false;
-                                        setError(rowIndex, 2, "Invalid email address.");
+                                        setError(rowIndex, colEmail, "Invalid email address.");
                                     }
                                     else
                                     {
-                                        setError(rowIndex, 2, "");
+                                        setError(rowIndex, colEmail, "");
                                     }
                                 }
                                 //User Mobile Number instead
@@ -150,12 +150,12 @@ namespace JalroZo
                                     if (!regex.IsMatch(cm))
                                     {
                                         _next = false;
-                                        setError(rowIndex, 3, "Invalid mobile number.");
+                                        setError(rowIndex, colMobile, "Invalid mobile number.");
                                     }
                                 }
                                 else
                                 {
-                                    setError(rowIndex, 3, "");
+                                    setError(rowIndex, colMobile, "");
                                 }
                             }
                             //Validate Description
@@ -163,7 +163,7 @@ namespace JalroZo
                             if (cd == "")
                             {
                                 _next = false;
-                                setError(rowIndex, 4, "Description cannot be blank and cannot contain special characters except comma, spaces and '.'");
+                                setError(rowIndex, colDesc, "Description cannot be blank and cannot contain special characters except comma, spaces and '.'");
                             }
                             else if (cd != "")
                             {
@@ -176,33 +176,33 @@ namespace JalroZo
                                 if (!match.Success)
                                 {
                                     _next = false;
-                                    setError(rowIndex, 4, "Description cannot contain special characters except comma, spaces and '.'");
+                                    setError(rowIndex, colDesc, "Description cannot contain special characters except comma, spaces and '.'");
                                 }
                                 else if (cd.Length > 40)
                                 {
                                     _next = false;
-                                    setError(rowIndex, 4, "Description should not be more than 40 characters");
+                                    setError(rowIndex, colDesc, "Description should not be more than 40 characters");
                                 }
                                 else
-                                    setError(rowIndex, 4, "");
+                                    setError(rowIndex, colDesc, "");
                             }
 
                             //validate amount
                             totalAmount.Activate();
                             if (ta == 0)
                             {
-                                setError(rowIndex, 5, "Total Amount must be numeric.");
+                                setError(rowIndex, colTotal, "Total Amount must be numeric.");
                                 _next = false;
                             }
                             else
-                                setError(rowIndex, 5, "");
+                                setError(rowIndex, colTotal, "");
 
                             //validate date
                             custExpDate.Activate();
                             string cXpDt = null;
                             cXpDt = Convert.ToString(custExpDate.Value2);
                             if (cXpDt == null) cXpDt = "";
-                            setError(rowIndex, 6, "");
+                            setError(rowIndex, colExpiry, "");
                             if (cXpDt != "")
                             {
                                 try
@@ -219,13 +219,13 @@ namespace JalroZo
                                     if (ts.Days <= 0)
                                     {
                                         _next = false;
-                                        setError(rowIndex, 6, "Expiry date must be a future date from today");
+                                        setError(rowIndex, colExpiry, "Expiry date must be a future date from today");
                                     }
                                 }
                                 catch (Exception err)
                                 {
                                     _next = false;
-                                    setError(rowIndex, 6, "Incorrect Expiry Date. Please provide in DD-MM-YYYY format only.");
+                                    setError(rowIndex, colExpiry, "Incorrect Expiry Date. Please provide in DD-MM-YYYY format only.");
                                 }
                             }
                             // Latches any failure in this row into _error. It is never cleared
@@ -293,7 +293,7 @@ namespace JalroZo
                 // the row count is between 1 and 300.
                 if (!_error && _stopOnerror == true && validRowCount > 0)
                 {
-                    rowIndex = 5;
+                    rowIndex = rowData;
                     _next = true;
 
                     removeErrorCol();
@@ -310,12 +310,12 @@ namespace JalroZo
                     strJSON += "\"bulkInvoiceJson\": [";
                     for (int i = 0; i < validRowCount; i++, rowIndex++)
                     {
-                        Excel.Range custName = activeWorksheet.Cells[rowIndex, 1] as Excel.Range;
-                        Excel.Range custEmail = activeWorksheet.Cells[rowIndex, 2] as Excel.Range;
-                        Excel.Range custMobileNo = activeWorksheet.Cells[rowIndex, 3] as Excel.Range;
-                        Excel.Range custDescription = activeWorksheet.Cells[rowIndex, 4] as Excel.Range;
-                        Excel.Range totalAmount = activeWorksheet.Cells[rowIndex, 5] as Excel.Range;
-                        Excel.Range custExpDate = activeWorksheet.Cells[rowIndex, 6] as Excel.Range;
+                        Excel.Range custName = activeWorksheet.Cells[rowIndex, colName] as Excel.Range;
+                        Excel.Range custEmail = activeWorksheet.Cells[rowIndex, colEmail] as Excel.Range;
+                        Excel.Range custMobileNo = activeWorksheet.Cells[rowIndex, colMobile] as Excel.Range;
+                        Excel.Range custDescription = activeWorksheet.Cells[rowIndex, colDesc] as Excel.Range;
+                        Excel.Range totalAmount = activeWorksheet.Cells[rowIndex, colTotal] as Excel.Range;
+                        Excel.Range custExpDate = activeWorksheet.Cells[rowIndex, colExpiry] as Excel.Range;
                         string cm = Convert.ToString(custMobileNo.Value2);
                         if (cm == null) cm = "";
                         if (cm.Contains('.')) cm = cm.Substring(0, cm.IndexOf('.'));
@@ -349,7 +349,7 @@ namespace JalroZo
 
                         // sequenceId is rowIndex - 4, so row 5 is sent as "1". The amount is
                         // rounded to 2 decimals, e.g. 120.456 becomes 120.46.
-                        string invoiceJSON = "{\"sequenceId\":\"" + (rowIndex - 5 + 1) + "\",\"invoiceDescription\" : \"" + (custDescription.Value2) + "\",\"amount\" : {\"subAmount\" : " + Math.Round(Convert.ToDouble(totalAmount.Value2), 2).ToString(System.Globalization.CultureInfo.InvariantCulture)
+                        string invoiceJSON = "{\"sequenceId\":\"" + (rowIndex - rowData + 1) + "\",\"invoiceDescription\" : \"" + (custDescription.Value2) + "\",\"amount\" : {\"subAmount\" : " + Math.Round(Convert.ToDouble(totalAmount.Value2), 2).ToString(System.Globalization.CultureInfo.InvariantCulture)
                             + "}, \"addedOn\":\"\",\"expiryDate\" : \"" + cXpDt + "\",\"invoiceStatus\" : \"active\",\"maxPaymentsAllowed\" : \"\",\"userDetails\" : {\"name\" : \""
                             + (custName.Value2) + "\",\"phone_number\" : \"" + cm + "\" ,\"alternate_number\" :   \"\",\"email\" : \"" + (ce) + "\"},\"source\" : \"excEl_plugin\","
                             + channels;
@@ -389,7 +389,7 @@ namespace JalroZo
                             // The status sheet is unprotected only while statuses are written and
                             // is re-protected both after success and in the catch below.
                             SheetUnProtect(activeWorkbook.Sheets[2]);
-                            rowIndex = 5;
+                            rowIndex = rowData;
                             Globals.ThisAddIn.Application.ScreenUpdating = false;
 
                             for (int i = 0; i < validRowCount; i++, rowIndex++)
@@ -398,7 +398,7 @@ namespace JalroZo
                                 // Gateway entries are matched to sheet rows by position, so entry
                                 // i must belong to row 5 + i. This holds only if the response
                                 // keeps the order of the request.
-                                var invoice = response.result.bulkInvoiceResponse.ElementAt(rowIndex - 5);
+                                var invoice = response.result.bulkInvoiceResponse.ElementAt(rowIndex - rowData);
                                 // Only errorCode 201 rows get an UNPAID status with the returned
                                 // details. Every other code is recorded with its error text and
                                 // marks the run as failed.
@@ -428,7 +428,7 @@ namespace JalroZo
                             activeWorksheet = activeWorkbook.Sheets[1];
                             // Removes the sent rows 5 to 5 + n - 1; e.g. with n = 3 that is rows 5
                             // to 7, and the rows below move up.
-                            Excel.Range oRange = activeWorksheet.Range["A" + 5.ToString(), "A" + (5 + (validRowCount - 1)).ToString()];
+                            Excel.Range oRange = activeWorksheet.Range["A" + rowData.ToString(), "A" + (rowData + (validRowCount - 1)).ToString()];
                             oRange.EntireRow.Delete(Excel.XlDirection.xlUp);
 
                             //Insert the same number of blank rows again @ RowIndex

@@ -30,7 +30,7 @@ namespace JalroZo
 
                 // Invoice rows start at row 5. Column 6 holds the status, column 8 the invoice
                 // number and column 9 the creation date.
-                int row = 5;
+                int row = rowData;
 
                 // Excel sheet indexes start at 1, so this is the second sheet. It is unprotected
                 // here so that cells can be written.
@@ -78,8 +78,8 @@ namespace JalroZo
                     ip.FormBorderStyle = FormBorderStyle.None;
                     ip.hideSync();
 
-                    Microsoft.Office.Interop.Excel.Range incrementRange = this.activeWorksheet.Cells[row, 6] as Microsoft.Office.Interop.Excel.Range;
-                    Microsoft.Office.Interop.Excel.Range createDateRange = this.activeWorksheet.Cells[row, 9] as Microsoft.Office.Interop.Excel.Range;
+                    Microsoft.Office.Interop.Excel.Range incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                    Microsoft.Office.Interop.Excel.Range createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                     if (Convert.ToString(createDateRange.Value2) != null)
                     {
@@ -99,7 +99,7 @@ namespace JalroZo
                     {
                         if (incrementRange.Value2 == "UNPAID")
                         {
-                            Microsoft.Office.Interop.Excel.Range invoiceRange = this.activeWorksheet.Cells[row, 8] as Microsoft.Office.Interop.Excel.Range;
+                            Microsoft.Office.Interop.Excel.Range invoiceRange = this.activeWorksheet.Cells[row, colInvoiceID] as Microsoft.Office.Interop.Excel.Range;
                             // Builds a comma-separated list of unpaid invoice numbers, with a
                             // trailing comma, for a single gateway request.
                             invoiceList += invoiceRange.Value2 + ",";
@@ -107,8 +107,8 @@ namespace JalroZo
                         }
 
                         row++;
-                        incrementRange = this.activeWorksheet.Cells[row, 6] as Microsoft.Office.Interop.Excel.Range;
-                        createDateRange = this.activeWorksheet.Cells[row, 9] as Microsoft.Office.Interop.Excel.Range;
+                        incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                        createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                         if (Convert.ToString(createDateRange.Value2) != null)
                         {
@@ -137,10 +137,10 @@ namespace JalroZo
                         {
                             // The second pass walks the same rows with the same stop rule, so it
                             // sees the same unpaid invoices the request was built from.
-                            row = 5;
+                            row = rowData;
 
-                            incrementRange = this.activeWorksheet.Cells[row, 6] as Microsoft.Office.Interop.Excel.Range;
-                            createDateRange = this.activeWorksheet.Cells[row, 9] as Microsoft.Office.Interop.Excel.Range;
+                            incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                            createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                             if (Convert.ToString(createDateRange.Value2) != null)
                             {
@@ -156,7 +156,7 @@ namespace JalroZo
 
                             while (incrementRange.Value2 != null && incrementRange.Value2 != "" && (createDate >= dtFrom.Date && createDate <= dtTo.Date))
                             {
-                                Microsoft.Office.Interop.Excel.Range invoiceRange = this.activeWorksheet.Cells[row, 8] as Microsoft.Office.Interop.Excel.Range;
+                                Microsoft.Office.Interop.Excel.Range invoiceRange = this.activeWorksheet.Cells[row, colInvoiceID] as Microsoft.Office.Interop.Excel.Range;
 
                                 if (incrementRange.Value2 == "UNPAID")
                                 {
@@ -182,7 +182,7 @@ namespace JalroZo
 
                                     if (invoiceMatch)
                                     {
-                                        this.activeWorksheet.Cells[row, 9] = o.invoiceSearchResponse.addedOn;
+                                        this.activeWorksheet.Cells[row, colCreatedOn] = o.invoiceSearchResponse.addedOn;
                                         this.activeWorksheet.Cells[row, colExpiresOn] = o.invoiceSearchResponse.expiryDate;
 
                                         // The expiry date must be in exactly this invariant
@@ -194,8 +194,8 @@ namespace JalroZo
                                         // Any positive collected amount counts as paid.
                                         if (paidAmount > 0)
                                         {
-                                            this.activeWorksheet.Cells[row, 6] = "PAID";
-                                            this.activeWorksheet.Cells[row, 6].Interior.Color = ColorTranslator.ToOle(Color.FromArgb(51, 204, 0));
+                                            this.activeWorksheet.Cells[row, colStatus] = "PAID";
+                                            this.activeWorksheet.Cells[row, colStatus].Interior.Color = ColorTranslator.ToOle(Color.FromArgb(51, 204, 0));
                                         }
                                         else
                                         {
@@ -205,8 +205,8 @@ namespace JalroZo
                                             // colour.
                                             if (expiresOn.CompareTo(DateTime.Today) < 0)
                                             {
-                                                this.activeWorksheet.Cells[row, 6] = "UNPAID AND EXPIRED";
-                                                this.activeWorksheet.Cells[row, 6].Interior.Color = ColorTranslator.ToOle(Color.FromArgb(255, 0, 0));
+                                                this.activeWorksheet.Cells[row, colStatus] = "UNPAID AND EXPIRED";
+                                                this.activeWorksheet.Cells[row, colStatus].Interior.Color = ColorTranslator.ToOle(Color.FromArgb(255, 0, 0));
                                             }
                                         }
 
@@ -217,8 +217,8 @@ namespace JalroZo
                                 }
 
                                 row++;
-                                incrementRange = this.activeWorksheet.Cells[row, 6] as Microsoft.Office.Interop.Excel.Range;
-                                createDateRange = this.activeWorksheet.Cells[row, 9] as Microsoft.Office.Interop.Excel.Range;
+                                incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                                createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                                 if (Convert.ToString(createDateRange.Value2) != null)
                                 {
