@@ -365,7 +365,6 @@ namespace JalroZo
                 System.Net.WebRequest req = System.Net.WebRequest.Create(URI);
                 req.ContentType = "application/x-www-form-urlencoded";
                 req.Timeout = 600000;
-                WebHeaderCollection whc = req.Headers;
                 foreach (KeyValuePair<string, string> item in Headers)
                 {
                     if (!WebHeaderCollection.IsRestricted(item.Key))

@@ -15,8 +15,7 @@ namespace JalroZo
     {
         public string getTempLogoFile()
         {
-            System.Reflection.Assembly myAssembly;
-            myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+            System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 
             string resourceName = myAssembly.GetName().Name + ".Properties.Resources";
 
@@ -35,8 +34,7 @@ namespace JalroZo
 
         public string getStatusLegend()
         {
-            System.Reflection.Assembly myAssembly;
-            myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+            System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 
             string resourceName = myAssembly.GetName().Name + ".Properties.Resources";
 
@@ -115,7 +113,7 @@ namespace JalroZo
                 // black edge is redrawn over F3:F303.
                 if (col == colExpiry)
                 {
-                    Range range = (Range)activeWorksheet.get_Range("f3", "f303");
+                    Range range = activeWorksheet.get_Range("f3", "f303");
                     range.Borders[XlBordersIndex.xlEdgeRight].LineStyle = XlLineStyle.xlContinuous;
                     range.Borders[XlBordersIndex.xlEdgeRight].Weight = XlBorderWeight.xlThin;
                     range.Borders[XlBordersIndex.xlEdgeRight].Color = ColorTranslator.ToOle(Color.FromArgb(0, 0, 0));
@@ -129,7 +127,7 @@ namespace JalroZo
 
         public void removeErrorCol()
         {
-            Range r = (Range)activeWorksheet.get_Range("G1", Missing.Value);
+            Range r = activeWorksheet.get_Range("G1", Missing.Value);
 
             // Columns to the right of G shift left one place.
             r.EntireColumn.Delete(Missing.Value);
@@ -139,8 +137,7 @@ namespace JalroZo
 
         public bool isAuthenticated()
         {
-            string enc_key;
-            enc_key = ConfigurationManager.AppSettings["enc_key"].ToString();
+            string enc_key = ConfigurationManager.AppSettings["enc_key"].ToString();
             // Only checks that a key is configured. When it is empty, registration is offered.
             if (enc_key != "")
             {
@@ -180,7 +177,7 @@ namespace JalroZo
         }
         private void btnHelp_Click(object sender, RibbonControlEventArgs e)
         {
-            System.Diagnostics.Process.Start((ConfigurationManager.AppSettings["help"].ToString()));
+            System.Diagnostics.Process.Start(ConfigurationManager.AppSettings["help"].ToString());
         }
     }
 }

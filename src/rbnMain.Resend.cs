@@ -76,7 +76,7 @@ namespace JalroZo
                     }
                     // Percent of rows walked so far, e.g. row 5 with NewStatusRow 21 gives 5 / 20
                     // * 100 = 25.
-                    progressForm.showProgress((float)activeRow / (float)(NewStatusRow - 1) * 100);
+                    progressForm.showProgress((float)activeRow / (NewStatusRow - 1) * 100);
                     System.Windows.Forms.Application.DoEvents();
                     activeRow++;
                     cell = this.activeWorksheet.Cells[activeRow, colStatus] as Range;

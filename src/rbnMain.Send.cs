@@ -199,8 +199,7 @@ namespace JalroZo
 
                             //validate date
                             custExpDate.Activate();
-                            string cXpDt = null;
-                            cXpDt = Convert.ToString(custExpDate.Value2);
+                            string cXpDt = Convert.ToString(custExpDate.Value2);
                             if (cXpDt == null) cXpDt = "";
                             setError(rowIndex, colExpiry, "");
                             if (cXpDt != "")
@@ -411,7 +410,7 @@ namespace JalroZo
                                     createNewInvoiceStatusRow(rowIndex, message + " - " + invoice.errorMsg, "", "", "", "");
                                     _error = true;
                                 }
-                                oProgress.showProgress(((float)(i + 1) / (float)validRowCount) * 100);
+                                oProgress.showProgress((float)(i + 1) / validRowCount * 100);
                                 System.Windows.Forms.Application.DoEvents();
                             }
                             Globals.ThisAddIn.Application.ScreenUpdating = true;

@@ -316,17 +316,15 @@ namespace JalroZo
 
         private void btnNewInv_Click(object sender, RibbonControlEventArgs e)
         {
-            bool isAuth = true;
-
             // Sheets are built only when the active workbook lacks the marker. A click on a marked
             // workbook takes that workbook as it is and skips to the registration check.
-            isAuth = WorksheetForInvoicing;
+            bool isInvoicingWorkbook = WorksheetForInvoicing;
 
-            if (!isAuth)
+            if (!isInvoicingWorkbook)
             {
                 // xlWBATWorksheet gives a single sheet, so adding one at the end leaves exactly
                 // two. The marker and row properties rely on those sheet indices, 1 and 2.
-                activeWorkbook = (Workbook)(Globals.ThisAddIn.Application.Workbooks.Add(XlWBATemplate.xlWBATWorksheet));
+                activeWorkbook = Globals.ThisAddIn.Application.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
                 activeWorksheet = (Worksheet)activeWorkbook.ActiveSheet;
                 activeWorksheet.Name = "Add New Invoice";
                 activeWorkbook.Sheets.Add(After: activeWorkbook.Sheets[activeWorkbook.Sheets.Count]);
