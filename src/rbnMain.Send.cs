@@ -23,7 +23,7 @@ namespace JalroZo
             else
             {
                 bool _next = true;
-                bool _stopOnerror = false;
+                bool _reachedEnd = false;
                 bool _error = false;
                 int rowIndex = rowData;
                 int validRowCount = 0;
@@ -86,13 +86,12 @@ namespace JalroZo
                         //check for row blank
                         if (cn == "" && ce == "" && cm == "" && cd == "" && ta == 0)
                         {
-                            // The first fully blank row ends the scan. _stopOnerror is set only if
-                            // at least one row was read before it, and it serves as the "scan
-                            // reached the end" flag that every later branch requires before
-                            // sending.
+                            // The first fully blank row ends the scan. _reachedEnd is set only if
+                            // at least one row was read before it, and every later branch
+                            // requires it before sending.
                             _next = false;
                             if (validRowCount > 0)
-                                _stopOnerror = true;
+                                _reachedEnd = true;
                         }
                         else
                         {
@@ -274,7 +273,7 @@ namespace JalroZo
                 }
                 // More than 300 rows are refused outright. Setting _error keeps the send branch
                 // below from running.
-                if (!_error && _stopOnerror == true && validRowCount > 300)
+                if (!_error && _reachedEnd == true && validRowCount > 300)
                 {
                     MessageBox.Show(validRowCount.ToString() + " Invoices detected.\n It is advisable to create maximum 300 invoices at a time for better performance.");
                     _error = true;
@@ -290,7 +289,7 @@ namespace JalroZo
                 }
                 // Sending requires that the scan reached a blank row, that no row failed, and that
                 // the row count is between 1 and 300.
-                if (!_error && _stopOnerror == true && validRowCount > 0)
+                if (!_error && _reachedEnd == true && validRowCount > 0)
                 {
                     rowIndex = rowData;
                     _next = true;

@@ -42,7 +42,7 @@ namespace JalroZo
                 double fromOADate;
                 DateTime createDate = DateTime.Now;
 
-                frmSync ip = null;
+                frmSync syncForm = null;
 
                 // Wraps the Excel main window so the sync form opens owned by Excel. The handle is
                 // released on every exit path that has the form.
@@ -55,17 +55,17 @@ namespace JalroZo
                 {
                     Globals.ThisAddIn.Application.StatusBar = "Syncing Invoices...";
 
-                    ip = new frmSync();
-                    ip.ShowDialog(win);
+                    syncForm = new frmSync();
+                    syncForm.ShowDialog(win);
 
-                    dtFrom = ip.dtFrom;
-                    dtTo = ip.dtTo;
+                    dtFrom = syncForm.dtFrom;
+                    dtTo = syncForm.dtTo;
 
-                    if (ip.IsDisposed || ip.initProcess == false)
+                    if (syncForm.IsDisposed || syncForm.initProcess == false)
                     {
                         Globals.ThisAddIn.Application.StatusBar = "Ready";
 
-                        ip.Dispose();
+                        syncForm.Dispose();
                         win.ReleaseHandle();
                         this.SheetProtect(this.activeWorksheet);
                         return;
@@ -73,12 +73,12 @@ namespace JalroZo
 
                     // The same form is reused as a modeless progress window after the modal date
                     // dialog closes.
-                    ip.Show(win);
-                    ip.StartPosition = FormStartPosition.CenterScreen;
-                    ip.FormBorderStyle = FormBorderStyle.None;
-                    ip.hideSync();
+                    syncForm.Show(win);
+                    syncForm.StartPosition = FormStartPosition.CenterScreen;
+                    syncForm.FormBorderStyle = FormBorderStyle.None;
+                    syncForm.hideSync();
 
-                    Microsoft.Office.Interop.Excel.Range incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                    Microsoft.Office.Interop.Excel.Range statusRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
                     Microsoft.Office.Interop.Excel.Range createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                     if (Convert.ToString(createDateRange.Value2) != null)
@@ -95,9 +95,9 @@ namespace JalroZo
                     // Both passes stop at the first row whose status cell is empty or whose
                     // creation date falls outside the chosen range. Rows after that are never
                     // read. A row with an empty date cell keeps the previous row's date.
-                    while (incrementRange.Value2 != null && incrementRange.Value2 != "" && (createDate >= dtFrom.Date && createDate <= dtTo.Date))
+                    while (statusRange.Value2 != null && statusRange.Value2 != "" && (createDate >= dtFrom.Date && createDate <= dtTo.Date))
                     {
-                        if (incrementRange.Value2 == "UNPAID")
+                        if (statusRange.Value2 == "UNPAID")
                         {
                             Microsoft.Office.Interop.Excel.Range invoiceRange = this.activeWorksheet.Cells[row, colInvoiceID] as Microsoft.Office.Interop.Excel.Range;
                             // Builds a comma-separated list of unpaid invoice numbers, with a
@@ -107,7 +107,7 @@ namespace JalroZo
                         }
 
                         row++;
-                        incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                        statusRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
                         createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                         if (Convert.ToString(createDateRange.Value2) != null)
@@ -117,7 +117,7 @@ namespace JalroZo
                         }
                     }
 
-                    ip.showProgress(10);
+                    syncForm.showProgress(10);
                     // The work runs on the UI thread, so DoEvents is what lets the progress form
                     // repaint.
                     System.Windows.Forms.Application.DoEvents();
@@ -130,7 +130,7 @@ namespace JalroZo
                         System.Windows.Forms.Application.DoEvents();
                         clsInvoiceDetails.RootObject oInvoiceList = objGateway.getInvoiceDetails(invoiceList);
 
-                        ip.showProgress(40);
+                        syncForm.showProgress(40);
                         System.Windows.Forms.Application.DoEvents();
 
                         if (oInvoiceList.message == "SUCCESS")
@@ -139,7 +139,7 @@ namespace JalroZo
                             // sees the same unpaid invoices the request was built from.
                             row = rowData;
 
-                            incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                            statusRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
                             createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                             if (Convert.ToString(createDateRange.Value2) != null)
@@ -154,11 +154,11 @@ namespace JalroZo
                             // Screen updates are turned off while cells are written.
                             Globals.ThisAddIn.Application.ScreenUpdating = false;
 
-                            while (incrementRange.Value2 != null && incrementRange.Value2 != "" && (createDate >= dtFrom.Date && createDate <= dtTo.Date))
+                            while (statusRange.Value2 != null && statusRange.Value2 != "" && (createDate >= dtFrom.Date && createDate <= dtTo.Date))
                             {
                                 Microsoft.Office.Interop.Excel.Range invoiceRange = this.activeWorksheet.Cells[row, colInvoiceID] as Microsoft.Office.Interop.Excel.Range;
 
-                                if (incrementRange.Value2 == "UNPAID")
+                                if (statusRange.Value2 == "UNPAID")
                                 {
                                     bool invoiceMatch = false;
                                     clsInvoiceDetails.Result o = oInvoiceList.result.ElementAt(0);
@@ -217,7 +217,7 @@ namespace JalroZo
                                 }
 
                                 row++;
-                                incrementRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
+                                statusRange = this.activeWorksheet.Cells[row, colStatus] as Microsoft.Office.Interop.Excel.Range;
                                 createDateRange = this.activeWorksheet.Cells[row, colCreatedOn] as Microsoft.Office.Interop.Excel.Range;
 
                                 if (Convert.ToString(createDateRange.Value2) != null)
@@ -227,18 +227,18 @@ namespace JalroZo
                                 }
 
                                 // Progress is the current row as a share of NewStatusRow.
-                                ip.showProgress((Convert.ToSingle(row) / Convert.ToSingle(NewStatusRow)) * 100);
+                                syncForm.showProgress((Convert.ToSingle(row) / Convert.ToSingle(NewStatusRow)) * 100);
                             }
 
                             Globals.ThisAddIn.Application.ScreenUpdating = true;
                         }
 
-                        ip.showProgress(100);
+                        syncForm.showProgress(100);
                     }
 
-                    if (ip != null)
+                    if (syncForm != null)
                     {
-                        ip.Dispose();
+                        syncForm.Dispose();
                         win.ReleaseHandle();
                     }
 
@@ -246,9 +246,9 @@ namespace JalroZo
                 }
                 catch (Exception ex)
                 {
-                    if (ip != null)
+                    if (syncForm != null)
                     {
-                        ip.Dispose();
+                        syncForm.Dispose();
                         win.ReleaseHandle();
                     }
 
