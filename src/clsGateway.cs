@@ -203,7 +203,7 @@ namespace JalroZo
             string Islogin = "0";
             if (isLogin)
                 Islogin = "1";
-            string extype = "2007";
+            string excelVersion = "2007";
             string macaddr = "";
             try
             {
@@ -236,7 +236,7 @@ namespace JalroZo
                         new KeyValuePair<string, string>("machineId",macaddr),
                         new KeyValuePair<string, string>("ipAddress",ipAddr),
                         new KeyValuePair<string, string>("osVersion",osVersion),
-                        new KeyValuePair<string, string>("excelVersion",extype),
+                        new KeyValuePair<string, string>("excelVersion",excelVersion),
                         new KeyValuePair<string, string>("isLogin",Islogin)
                     };
 

@@ -9,7 +9,7 @@ namespace JalroZo
         /// <summary>
         /// Entry sheet: the logo and the header row 4 over the columns btnSend_Click reads.
         /// </summary>
-        public void renderTemplate1()
+        public void renderNewInvoiceTemplate()
         {
             renderHeader(new string[] { "Customer Name", "Email", "Mobile No", "Description", "Total Amount", "Expiry Date (DD-MM-YYYY)" });
         }

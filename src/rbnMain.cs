@@ -337,7 +337,7 @@ namespace JalroZo
 
                 activeWorksheet = (Worksheet)activeWorkbook.Sheets[1];
                 activeWorksheet.Activate();
-                renderTemplate1();
+                renderNewInvoiceTemplate();
                 // The marker is written last, so a workbook carries it only after both templates
                 // were rendered.
                 WorksheetForInvoicing = true;
