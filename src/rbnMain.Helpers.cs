@@ -80,7 +80,8 @@ namespace JalroZo
                 rg.Columns.AutoFit();
 
                 // ";" only highlights the cell without adding a message. Messages accumulate with
-                // "; ", e.g. "Bad IBAN" then "No amount" gives "Bad IBAN; No amount".
+                // "; ", e.g. "Invalid email address." then "Invalid mobile number." gives
+                // "Invalid email address.; Invalid mobile number.".
                 if ( errorText != ";" )
                 {
                     string text = Convert.ToString( rg.Value2 );

@@ -326,8 +326,7 @@ namespace JalroZo
                             double dblDate = double.Parse(cXpDt);
                             DateTime dat = DateTime.FromOADate(dblDate);
                             // The expiry is sent as the last second of the chosen day, e.g. a cell
-                            // dated on some day X is sent as "X-date T23:59:59" in yyyy-MM-dd
-                            // form.
+                            // dated 31-12-2026 is sent as "2026-12-31T23:59:59".
                             cXpDt = dat.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "T23:59:59";
                         }
                         // viaSms is 1 only when a mobile number is present and viaEmail only when
