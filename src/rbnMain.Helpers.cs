@@ -58,18 +58,18 @@ namespace JalroZo
         {
             if (errorText != "")
             {
-                Range rg1 = activeWorksheet.Cells[4, colError] as Range;
+                Range rgHeader = activeWorksheet.Cells[4, colError] as Range;
 
                 // Column G is the error column; its row 4 header is written and styled only once.
-                if (Convert.ToString(rg1.Value2) != "Error")
+                if (Convert.ToString(rgHeader.Value2) != "Error")
                 {
                     activeWorksheet.Cells[4, colError] = "Error";
-                    rg1.Interior.Color = ColorTranslator.ToOle(Color.FromArgb(141, 180, 247));
-                    rg1.Font.Name = "Calibri";
-                    rg1.Font.Size = 11;
-                    rg1.Font.Bold = true;
-                    rg1.VerticalAlignment = XlVAlign.xlVAlignCenter;
-                    rg1.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+                    rgHeader.Interior.Color = ColorTranslator.ToOle(Color.FromArgb(141, 180, 247));
+                    rgHeader.Font.Name = "Calibri";
+                    rgHeader.Font.Size = 11;
+                    rgHeader.Font.Bold = true;
+                    rgHeader.VerticalAlignment = XlVAlign.xlVAlignCenter;
+                    rgHeader.HorizontalAlignment = XlHAlign.xlHAlignCenter;
                 }
 
                 Range rg = activeWorksheet.Cells[row, colError] as Range;

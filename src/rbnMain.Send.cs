@@ -429,10 +429,10 @@ namespace JalroZo
                             oRange.EntireRow.Delete(Excel.XlDirection.xlUp);
 
                             //Insert the same number of blank rows again @ RowIndex
-                            Excel.Range orange1 = activeWorksheet.Range["A" + rowIndex.ToString(), "A" + (rowIndex + (validRowCount - 1)).ToString()];
+                            Excel.Range oInsertRange = activeWorksheet.Range["A" + rowIndex.ToString(), "A" + (rowIndex + (validRowCount - 1)).ToString()];
                             // rowIndex is 5 + n here, so with n = 3 rows 8 to 10 are inserted,
                             // putting back as many blank rows as the delete removed.
-                            orange1.EntireRow.Insert(Excel.XlDirection.xlDown);
+                            oInsertRange.EntireRow.Insert(Excel.XlDirection.xlDown);
                         }
                         SheetProtect(activeWorkbook.Sheets[2]);
 
